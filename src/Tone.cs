@@ -1,0 +1,52 @@
+using System;
+
+namespace ValviVan
+{
+    /// <summary>
+    /// Defines a particular tone, such as "A#4"
+    /// </summary>
+    public struct Tone
+    {
+        /// <summary>
+        /// The note, a-g.
+        /// </summary>
+        public char note;
+        /// <summary>
+        /// The modifier. -1 is flat and 1 is sharp.
+        /// </summary>
+        public int shift;
+        private int octave;
+
+        /// <summary>
+        /// Constructor for tone take a string and an integer.
+        /// </summary>
+        /// <param name="name">The name of the tone (i.e. "C#")</param>
+        /// <param name="octave">The octave</param>
+        public Tone(string name, int octave)
+        {
+            // The name is a note letter followed by '#', 'b' or '♭'; "A#" gives note 'A' and shift
+            // 1. Names longer than two characters throw ArgumentException. The letter keeps the
+            // case it was given.
+            char[] in1 = name.ToCharArray();
+            if (in1.Length > 2)
+            {
+                throw new ArgumentException("Invalid note name: bad length");
+            }
+            note = in1[0];
+            switch (in1[1])
+            {
+                case '#':
+                    shift = 1;
+                    break;
+                // Both the flat sign and a lowercase b mean flat.
+                case '♭':
+                case 'b':
+                    shift = -1;
+                    break;
+                default:
+                    throw new ArgumentException("Note modifiers can only be '#' or 'b'");
+            }
+            this.octave = octave;
+        }
+    }
+}
