@@ -293,6 +293,16 @@ namespace ValviVan
             DrawString(batch, new float[text.Length], new Vector2[text.Length], text, position, scale, align, color);
         }
 
+        public void DrawString(SpriteBatch batch, string text, Vector2 position, Justification align)
+        {
+            DrawString(batch, text, position, 1f, align);
+        }
+
+        public void DrawString(SpriteBatch batch, string text, Vector2 position, float scale, Justification align)
+        {
+            DrawString(batch, text, position, scale, align, Color.White);
+        }
+
         /// <summary>
         /// When given, charAngles and charOffsets are read per character and must be at least as
         /// long as text; null becomes all zeros.

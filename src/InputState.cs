@@ -294,7 +294,7 @@ namespace ValviVan
 			return IsNewButtonPress(Buttons.Back, controllingPlayer, out playerIndex);
 		}
 
-		public int? GetNumberPressed(PlayerIndex? controllingPlayer)
+		public int? GetNumberPressed(PlayerIndex? controllingPlayer = null)
 		{
 			PlayerIndex playerIndex;
 

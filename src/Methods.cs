@@ -26,7 +26,7 @@ namespace ValviVan
         /// <summary>
         /// Forces a number into being an enum Direction
         /// </summary>
-        public static Direction IsDirection(int direction)
+        public static Direction IsDirection(this int direction)
         {
             // Adding 8 until non-negative before the modulo keeps the cast in range, since C# %
             // keeps the sign of a negative operand. Example: -2 becomes 6, 10 becomes 2.

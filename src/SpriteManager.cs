@@ -195,6 +195,16 @@ namespace ValviVan
             type.Draw(batch, position, type.animations[animation].frames[frame].file, type.animations[animation].frames[frame].id, color, rotation, origin, scale, SpriteEffects.None);
         }
 
+        public void Draw(SpriteBatch batch, Vector2 position, Color color)
+        {
+            Draw(batch, position, color, 0f, Vector2.Zero, 1f);
+        }
+
+        public void Draw(SpriteBatch batch, Color color)
+        {
+            Draw(batch, position, color);
+        }
+
         #endregion  
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using ValviVan.AbilitySystem;
 using ValviVan.GameScreens;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;

@@ -143,7 +143,7 @@ namespace ValviVan.Engine {
             // engine and REGULAR run mode. It removes every enemy on the map and reports them all
             // as wins.
             if (input.IsAncientCall(Global.controllingPlayer) && engineReference.ancientCallAvailable &&
-                    ancientCallAllowed && engineReference.isRunning && engineReference.runMode == GameEngine.GameRunMode.REGULAR) {
+                    ancientCallAllowed && engineReference.isRunning && engineReference.runMode == GameEngine.RunMode.PLAY) {
                 MusicManager.PlaySound(ancientcallSound);
                 engineReference.UseAncientCall();
                 engineReference.ReportWin(engineReference.map.RemoveAll());

@@ -336,7 +336,7 @@ namespace ValviVan.Engine
 
                         // Spell flashes and held-direction highlights are drawn only in single
                         // play.
-                        if (engineReference.runMode == PlayMode.SINGLE)
+                        if (engineReference.runMode == GameEngine.RunMode.PLAY)
                         {
                             if (spot.showTime > TimeSpan.Zero)
                             {

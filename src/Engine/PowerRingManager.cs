@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.Graphics;
 using ValviVan.GameScreens;
-using ValviVan.Mania;
 
 namespace ValviVan.Engine
 {

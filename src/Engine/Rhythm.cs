@@ -234,7 +234,7 @@ namespace ValviVan.Engine
         public void HandleInput(InputState input)
         {
         }
-        public void Update(GameTime gameTime, AncientCall ancientCall)
+        public void Update(GameTime gameTime, AncientCall ancientCall = null)
         {
             //Keep track of time
             if (timer.ElapsedTicks >= double.MaxValue / 2)

@@ -1,5 +1,3 @@
-using MusicIsland.Drawing;
-using MusicIsland.SonginatorClasses;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;

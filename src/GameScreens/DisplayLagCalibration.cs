@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MusicIsland.Drawing;
-using MusicIsland.SonginatorClasses;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

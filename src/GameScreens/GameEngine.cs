@@ -146,7 +146,7 @@ namespace ValviVan.GameScreens
 
         DalriNo.TopScoreEntry[] topScores = new DalriNo.TopScoreEntry[Profile.GetHighScoreCount()];
 
-        public GameEngine(String song, int? currentLevel)
+        public GameEngine(String song, int? currentLevel = null)
         {
             this.currentLevel = currentLevel;
 

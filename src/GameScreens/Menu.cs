@@ -94,7 +94,7 @@ namespace ValviVan.GameScreens {
             // A down move sets playTime, so an up press in the same call is ignored.
             if (input.IsMenuDown(ControllingPlayer) && CanMove) {
                 if (NextValidSpot != null) {
-                    Engine.MusicManager.PlaySound(menuMove1);
+                    MusicManager.PlaySound(menuMove1);
                     playTime = totalDelayTime;
                     selectorSprite.PlayAnimation("move");
                     currentChoice = (int)NextValidSpot;
@@ -107,7 +107,7 @@ namespace ValviVan.GameScreens {
             }
             if (input.IsMenuUp(ControllingPlayer) && CanMove) {
                 if (PreviousValidSpot != null) {
-                    Engine.MusicManager.PlaySound(menuMove2);
+                    MusicManager.PlaySound(menuMove2);
                     playTime = totalDelayTime;
                     selectorSprite.PlayAnimation("move");
                     currentChoice = (int)PreviousValidSpot;
@@ -118,7 +118,7 @@ namespace ValviVan.GameScreens {
             }
             // Selection is not limited by the move delay.
             if (input.IsMenuSelect(ControllingPlayer) && enabled[currentChoice]) {
-                Engine.MusicManager.PlaySound(menuSelect);
+                MusicManager.PlaySound(menuSelect);
                 IsSelection(currentChoice);
             }
         }

@@ -1,7 +1,4 @@
 using System;
-using MusicIsland.SonginatorClasses;
-using MusicIsland.Drawing;
-using MusicIsland.GameScreens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
