@@ -69,10 +69,10 @@ namespace ValviVan
             if (Global.fullscreen) sw.WriteLine("fullscreen=1");
             else sw.WriteLine("fullscreen=0");
 
-            // Volumes are kept as fractions and written as percentages, so 0.5 is saved as 50;
-            // Read divides by 100 again.
-            sw.WriteLine("volume=" + MusicManager.MusicVolume * 100.0f);
-            sw.WriteLine("soundvolume=" + MusicManager.SoundVolume * 100.0f);
+            // Volumes are kept as fractions and written as whole percentages, so 0.5 is saved as
+            // 50; Read divides by 100 again.
+            sw.WriteLine("volume=" + (int)Math.Round(MusicManager.MusicVolume * 100.0f));
+            sw.WriteLine("soundvolume=" + (int)Math.Round(MusicManager.SoundVolume * 100.0f));
 
             if (colorBlind) sw.WriteLine("colorblind=1");
             else sw.WriteLine("colorblind=0");

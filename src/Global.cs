@@ -44,9 +44,9 @@ namespace ValviVan
         public static bool IsTrial { get{ return Guide.IsTrialMode; }}
         public static bool mIsTrial = true; // Set to false for master version of this SOURCE file
         /// <summary>
-        /// Always true in this build.
+        /// False on this desktop build, which is played with a keyboard and has no pad to lose.
         /// </summary>
-        public static bool IsXBox { get { return true; } }
+        public static bool IsXBox { get { return false; } }
         public static bool wasTrial;
     }
 }

@@ -11,8 +11,8 @@ namespace ValviVan
 {
     /// <summary>
     /// Pitch-class names indexed by semitone above C, 0 to 11. A key's letter must match one of
-    /// these spellings exactly (for example "Eb", not "D#"), or the Song.key setter falls back to
-    /// index 0.
+    /// these spellings in any letter case (for example "Eb", not "D#"), or the Song.key setter
+    /// falls back to index 0.
     /// </summary>
     static class SongMaster
     {
@@ -99,7 +99,7 @@ namespace ValviVan
                 int j = 0;
                 for (int i = 0; i < SongMaster.Notes.Length; i++)
                 {
-                    if (SongMaster.Notes[i] == key.letter)
+                    if (string.Equals(SongMaster.Notes[i], key.letter, StringComparison.OrdinalIgnoreCase))
                     {
                         j = i;
                         break;
@@ -548,12 +548,12 @@ namespace ValviVan
         {
             // Reads the file system directly, relative to the working directory. Each path, minus
             // its first segment ("Content") and extension, is turned back into a content-manager
-            // asset name. The split on '\\' assumes Windows separators.
+            // asset name.
             String[] fileEntries = Directory.GetFiles("Content/Song/Note/" + noteSet);
             foreach (String file in fileEntries)
             {
                 String path = Path.GetDirectoryName(file);
-                String[] pathSplit = path.Split('\\');
+                String[] pathSplit = path.Split(Path.DirectorySeparatorChar);
                 String pathString = "";
                 for (int i = 1; i < pathSplit.Length; i++)
                     pathString = pathString + pathSplit[i] + "/";

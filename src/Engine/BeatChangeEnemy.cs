@@ -29,7 +29,7 @@ namespace ValviVan.Engine
             switch (element)
             {
                 case Element.WIND:
-                    managerReference.RemoveEnemy(direction, 0);
+                    managerReference.RemoveEnemy(direction, location.totalBeat);
                     engineReference.Score(Math.Min(this.enemiesKilledCount * 10, 150));
                     break;
             }

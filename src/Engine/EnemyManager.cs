@@ -114,7 +114,7 @@ namespace ValviVan.Engine
             enemyGraphicsFiles[(int)EnemyType.TRIANGLE] = "Engine/Enemy/enemy_triangle_frames";
             enemyGraphicsFiles[(int)EnemyType.BEATCHANGE] = "Engine/Enemy/enemy_speed_frames";
             enemyGraphicsFiles[(int)EnemyType.TIMECHANGE] = "Engine/Enemy/enemy_time_frames";
-            // Index 6 has no named EnemyType and no case in CreateEnemy.
+            // Index 6 is TIMETRIANGLE, which only TimeChangeEnemy puts on the map.
             enemyGraphicsFiles[6] = "Engine/Enemy/enemy_time_triangle_frames";
 
             //X BOX
@@ -316,6 +316,9 @@ namespace ValviVan.Engine
                     break;
                 case EnemyType.TIMECHANGE:
                     enemy = new TimeChangeEnemy(this, engineReference, signature, path, isChild);
+                    break;
+                case EnemyType.TIMETRIANGLE:
+                    enemy = new TimeTriangleEnemy(this, engineReference, signature, path, isChild);
                     break;
             }
             return enemy;

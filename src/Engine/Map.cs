@@ -530,9 +530,12 @@ namespace ValviVan.Engine
                 map[(int)path][beat].enemy.kill = true;
 
                 // The phrase length grows by one for every three chain steps, up to 4; e.g. a
-                // chain of 7 gives ceil(7/3)-1 = 2.
-                engineReference.rhythm.SetPhraseLength(Math.Min(4, (int)Math.Ceiling((float)engineReference.currentChain / 3) - 1),
-                    GetBeatSpot((int)path, beat) + new Vector2(0, -20), (Element)Methods.EnemyToElement(map[(int)path][beat].enemy));
+                // chain of 7 gives ceil(7/3)-1 = 2. Enemies with no element (the speed and time
+                // enemies) play no phrase.
+                Element? element = Methods.EnemyToElement(map[(int)path][beat].enemy);
+                if (element != null)
+                    engineReference.rhythm.SetPhraseLength(Math.Min(4, (int)Math.Ceiling((float)engineReference.currentChain / 3) - 1),
+                        GetBeatSpot((int)path, beat) + new Vector2(0, -20), element.Value);
 
                 // RemoveEnemy only marks the enemy; Update removes it later through
                 // ReallyRemoveEnemy.
@@ -816,13 +819,14 @@ namespace ValviVan.Engine
         public void PushEnemy(Direction path, int beat)
         {
             // The enemy moves one spot back toward the start only when that spot is free and beat
-            // is above 1; it is frozen in both cases.
+            // is above 1; it is frozen where it stands in both cases.
+            Enemy pushed = map[(int)path][beat].enemy;
             if (beat > 1 && map[(int)path][beat - 1].enemy == null)
             {
                 map[(int)path][beat - 1].enemy = map[(int)path][beat].enemy;
                 map[(int)path][beat].enemy = null;
             }
-            map[(int)path][beat - 1].enemy.Freeze();
+            pushed.Freeze();
         }
 
         /**

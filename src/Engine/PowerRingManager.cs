@@ -86,25 +86,31 @@ namespace ValviVan.Engine
             switch (type)
             {
                 case PowerRingType.ANCIENTCALL:
-                    return new AncientCallRing(this, engineReference);
+                    newPowerRing = new AncientCallRing(this, engineReference); break;
                 case PowerRingType.CLEANSE:
-                    return new CleanseRing(this, engineReference);
+                    newPowerRing = new CleanseRing(this, engineReference); break;
                 case PowerRingType.MULTIPLIER:
-                    return new MultiplierRing(this, engineReference);
+                    newPowerRing = new MultiplierRing(this, engineReference); break;
                 case PowerRingType.POINTBONUS:
-                    return new PointBonusRing(this, engineReference);
+                    newPowerRing = new PointBonusRing(this, engineReference); break;
                 case PowerRingType.POINTSUBTRACTOR:
-                    return new PointSubtractorRing(this, engineReference);
+                    newPowerRing = new PointSubtractorRing(this, engineReference); break;
                 case PowerRingType.REDUCETEMPO:
-                    return new ReduceTempoRing(this, engineReference);
+                    newPowerRing = new ReduceTempoRing(this, engineReference); break;
                 case PowerRingType.REVERSE:
-                    return new ReverseRing(this, engineReference);
+                    newPowerRing = new ReverseRing(this, engineReference); break;
                 case PowerRingType.ROTATE:
-                    return new RotateRing(this, engineReference);
+                    newPowerRing = new RotateRing(this, engineReference); break;
                 case PowerRingType.SPEEDSUMMON:
-                    return new SpeedSummonRing(this, engineReference);
+                    newPowerRing = new SpeedSummonRing(this, engineReference); break;
                 case PowerRingType.TIMESUMMON:
-                    return new TimeSummonRing(this, engineReference);
+                    newPowerRing = new TimeSummonRing(this, engineReference); break;
+            }
+            // The ring knows its own spot: CleanseRing looks at the spot behind it.
+            if (newPowerRing != null)
+            {
+                newPowerRing.path = path;
+                newPowerRing.location = new NoteSpot((timeSignature.beats - 1 + beat) % timeSignature.beats, beat);
             }
             return newPowerRing;
         }

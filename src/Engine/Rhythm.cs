@@ -122,15 +122,15 @@ namespace ValviVan.Engine
         }
         public void LoadRandomSong()
         {
-            string[] songDirectories = System.IO.Directory.GetDirectories("Content\\Song");
+            string[] songDirectories = System.IO.Directory.GetDirectories(System.IO.Path.Combine("Content", "Song"));
+            Array.Sort(songDirectories, StringComparer.Ordinal);
             // Wraps to index 1, not 0, so the first directory from GetDirectories is skipped once
             // the list wraps around.
             thisSongIndex++;
             if (thisSongIndex > songDirectories.Length - 1)
                 thisSongIndex = 1;
             string songDir = songDirectories[thisSongIndex];
-            //Of course this only works on Windows (Unix = '/')
-            string[] songPath = songDir.Split('\\'); 
+            string[] songPath = songDir.Split(System.IO.Path.DirectorySeparatorChar);
             string songName = songPath[songPath.Length - 1];
             // The content path repeats the folder name, so each song is expected at
             // Song/<name>/<name>.
@@ -317,6 +317,7 @@ namespace ValviVan.Engine
                 {
                     engineReference.map.Advance(note, timeSignature);             //Advance all the things
                     enemyManager.Update(note, timeSignature);
+                    powerRingManager.Update(note, timeSignature);
                     engineReference.background.Advance(note, timeSignature);  //Bg elements
 
                     // A ring starts on each beat and animates for exactly one beat length.

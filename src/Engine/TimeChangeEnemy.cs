@@ -35,10 +35,10 @@ namespace ValviVan.Engine
             switch (element)
             {
                 case Element.WIND:
-                    managerReference.RemoveEnemy(direction, 0);
+                    managerReference.RemoveEnemy(direction, location.totalBeat);
                     // A time triangle is placed one beat after this enemy's location, in the same
-                    // direction.
-                    managerReference.PutEnemy(EnemyType.TIMETRIANGLE, direction, location.totalBeat + 1, false);
+                    // direction, but never past the path's innermost spot.
+                    managerReference.PutEnemy(EnemyType.TIMETRIANGLE, direction, System.Math.Min(location.totalBeat + 1, engineReference.map.PathLength - 1), false);
                     engineReference.Score(125);
                     break;
             }

@@ -113,11 +113,12 @@ namespace ValviVan.GameScreens
 				ExitScreen();
 			}
 			
-			// Progress moves only when the next expected button is newly pressed, by any pad.
-			// Other buttons do not reset it.
+			// Progress moves only when the next expected button is newly pressed, by any pad, or
+			// the next expected key on the keyboard. Other buttons and keys do not reset it.
 			if (konamiPosition < konamiXBox.Length && konamiPosition >= 0)
 			{
-				if (input.IsNewButtonPress(konamiXBox[konamiPosition], null, out pi))
+				if (input.IsNewButtonPress(konamiXBox[konamiPosition], null, out pi) ||
+					input.IsNewKeyPress(konamiKeyboard[konamiPosition], null, out pi))
 				{
 					konamiPosition++;
 				}
