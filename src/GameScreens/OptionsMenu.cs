@@ -74,7 +74,7 @@ namespace ValviVan.GameScreens
                 values[MUSICVOLUME].oldText = values[MUSICVOLUME].text;
                 // Shows the fraction as a percentage, e.g. 0.7 becomes "70%". Callers round to one
                 // decimal so the text stays short.
-                values[MUSICVOLUME].SetText((100f * value).ToString() + "%");
+                values[MUSICVOLUME].SetText(Math.Round(100f * value).ToString() + "%");
                 values[MUSICVOLUME].Animate();
             }
         }
@@ -87,7 +87,7 @@ namespace ValviVan.GameScreens
             set {
                 _soundvolume = value;
                 values[SOUNDVOLUME].oldText = values[SOUNDVOLUME].text;
-                values[SOUNDVOLUME].SetText((100f * value).ToString() + "%");
+                values[SOUNDVOLUME].SetText(Math.Round(100f * value).ToString() + "%");
                 values[SOUNDVOLUME].Animate();
             }
         }
