@@ -174,7 +174,8 @@ namespace ValviVan
             this.animationLength = length;
             this.frame = 0;
             this.isPlaying = true;
-            this.thisFrame = type.animations[animation].frames[frame].length;
+            // The first frame is stretched like the rest.
+            this.thisFrame = new TimeSpan(0, 0, 0, 0, (int)(type.animations[animation].frames[frame].length.TotalMilliseconds * length.TotalMilliseconds / type.animations[animation].Length.TotalMilliseconds));
         }
 
         #region SpriteBatch.Draw

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -19,6 +20,11 @@ namespace ValviVan.Tests
     {
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         readonly Thread thread;
+
+        // The loop of Game.Run, unlike RunOneFrame, runs the GL work that loader threads queue
+        // for the game thread after each frame; Frame does the same.
+        static readonly Action runQueuedGlWork = (Action)Delegate.CreateDelegate(typeof(Action), typeof(Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
 
         internal Game1 Game { get; private set; }
         public string SaveDir { get; private set; }
@@ -64,7 +70,7 @@ namespace ValviVan.Tests
             {
                 if (condition())
                     return;
-                Game.RunOneFrame();
+                Frame();
             }
             Assert.True(condition(), "condition not reached after " + maxFrames + " frames");
         }
@@ -72,7 +78,13 @@ namespace ValviVan.Tests
         internal void Frames(int count)
         {
             for (int i = 0; i < count; i++)
-                Game.RunOneFrame();
+                Frame();
+        }
+
+        void Frame()
+        {
+            Game.RunOneFrame();
+            runQueuedGlWork();
         }
 
         internal static GameScreen[] Screens

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using ValviVan.Engine;
@@ -16,11 +15,6 @@ namespace ValviVan.Tests
     {
         internal static readonly GameTime Tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
-        // Game.RunOneFrame, unlike the loop of Game.Run, does not run MonoGame's queued GL work, so
-        // the engine's loader thread would wait for ever on its first texture load.
-        static readonly MethodInfo runQueuedGlWork = typeof(Game).Assembly
-            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-
         internal static GameEngine Start(GameFixture game)
         {
             game.Reset();
@@ -34,7 +28,7 @@ namespace ValviVan.Tests
         /// </summary>
         internal static GameEngine Load(GameFixture game, GameEngine engine)
         {
-            game.FramesUntil(() => { runQueuedGlWork.Invoke(null, null); return engine.HasScore; });
+            game.FramesUntil(() => engine.HasScore);
             return engine;
         }
 

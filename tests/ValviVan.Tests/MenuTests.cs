@@ -44,15 +44,7 @@ namespace ValviVan.Tests
         {
             Assert.IsType<LoaderScreen>(top);
             GameEngine engine = GameFixture.Top<GameEngine>();
-            // The real loop (SdlGamePlatform.RunLoop) serves the loader thread's GL calls after
-            // each frame; RunOneFrame does not, so the wait does it.
-            MethodInfo serveWorkers = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
-                .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            game.FramesUntil(() =>
-            {
-                serveWorkers.Invoke(null, null);
-                return engine.HasScore;
-            });
+            game.FramesUntil(() => engine.HasScore);
             return engine;
         }
 

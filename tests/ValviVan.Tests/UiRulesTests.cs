@@ -145,11 +145,11 @@ namespace ValviVan.Tests
                 Assert.Equal(0, FrameOf(sprite));
                 Assert.True(sprite.isPlaying);
 
-                // 800 ms over a 400 ms animation doubles the frame lengths (1 ms steps: no overshoot).
+                // 800 ms over a 400 ms animation doubles every frame length, the first one too.
                 sprite.PlayAnimation("play", TimeSpan.FromMilliseconds(800));
-                for (int i = 0; i < 300 && FrameOf(sprite) == 0; i++)
-                    Step(sprite, 1);
                 Step(sprite, 199);
+                Assert.Equal(0, FrameOf(sprite));
+                Step(sprite, 1, 199);
                 Assert.Equal(1, FrameOf(sprite));
                 Step(sprite, 1, 399);
                 Assert.Equal(2, FrameOf(sprite));
