@@ -21,7 +21,7 @@ namespace ValviVan.Tests
         static Pause Choose(GameEngine engine, int downs)
         {
             engine.HandleInput(GameFixture.Press(Keys.Escape));
-            Pause pause = GameFixture.Top<Pause>();
+            Pause pause = Assert.IsType<Pause>(GameFixture.Screens.Last());
             for (int i = 0; i < downs; i++)
             {
                 pause.playTime = TimeSpan.Zero;
@@ -50,7 +50,7 @@ namespace ValviVan.Tests
                 Assert.Same(pages, GameFixture.Top<Pause>());
                 foreach (Keys key in new[] { Keys.Left, Keys.Right, Keys.Enter })
                     pages.HandleInput(GameFixture.Press(key));
-                game.FramesUntil(() => GameFixture.Top<Pause>() == null, 90);
+                game.FramesUntil(() => GameFixture.Top<Pause>() == null && GameFixture.Top<LoaderScreen>() == null, 120);
 
                 GameEngine e = Global.gameProperties.engineReference;
                 Choose(e, 0);
@@ -65,7 +65,7 @@ namespace ValviVan.Tests
                 Assert.Equal(1000, e.tikiHealth);
 
                 Pause pause = Choose(e, 2);
-                OptionsMenu options = GameFixture.Top<OptionsMenu>();
+                OptionsMenu options = Assert.IsType<OptionsMenu>(GameFixture.Screens.Last());
                 game.FramesUntil(() =>
                 {
                     options.HandleInput(GameFixture.Press(Keys.Escape));
@@ -74,7 +74,7 @@ namespace ValviVan.Tests
                 pause.playTime = TimeSpan.Zero;
                 pause.HandleInput(GameFixture.Press(Keys.Down));
                 pause.HandleInput(GameFixture.Press(Keys.Enter));
-                GameFixture.Top<HelpScreen>().HandleInput(GameFixture.Press(Keys.Escape));
+                Assert.IsType<HelpScreen>(GameFixture.Screens.Last()).HandleInput(GameFixture.Press(Keys.Escape));
                 Assert.Same(pause, GameFixture.Screens.Last());
 
                 pause.playTime = TimeSpan.Zero;

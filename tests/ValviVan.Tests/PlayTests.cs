@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -20,13 +19,14 @@ namespace ValviVan.Tests
         static readonly GameTime tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
         /// <summary>
-        /// Waits for the level's instructions and sends them away (the countdown follows).
+        /// Waits for the level's instructions and sends them away, and for the loader to leave (the
+        /// countdown follows).
         /// </summary>
         internal static GameEngine Loaded(GameFixture game)
         {
             game.FramesUntil(() => { ServeLoads(); return GameFixture.Top<Pause>() != null; });
             GameFixture.Top<Pause>().HandleInput(GameFixture.Press(Keys.Escape));
-            game.FramesUntil(() => GameFixture.Top<Pause>() == null);
+            game.FramesUntil(() => GameFixture.Top<Pause>() == null && GameFixture.Top<LoaderScreen>() == null);
             return Global.gameProperties.engineReference;
         }
 
@@ -128,6 +128,7 @@ namespace ValviVan.Tests
                 Assert.Equal(EnemyType.FIRE, e.map.GetEnemy(Direction.N, 4));
                 Assert.Equal(EnemyType.WATER, e.map.GetEnemy(Direction.S, 5));
 
+                // The next beat walks it into the tree; no pause comes up by itself meanwhile.
                 e.rhythm.PutEnemy(EnemyType.EARTH, Direction.W, 8);
                 game.FramesUntil(() => e.tikiHealth < 950, 60);
                 Assert.Equal(900, e.tikiHealth);
@@ -136,6 +137,7 @@ namespace ValviVan.Tests
                 Play.Drain(e);
                 GameOver over = GameFixture.Top<GameOver>();
                 Assert.NotNull(over);
+                // Replay is taken only after the screen's half-second wait.
                 over.HandleInput(GameFixture.Press(Keys.Enter));
                 game.Frames(35);
                 Assert.Equal(0, e.tikiHealth);
@@ -164,6 +166,7 @@ namespace ValviVan.Tests
                 Assert.Equal(3, e.kills);
                 game.FramesUntil(() => e.map.CountEnemies() == 0, 30);
 
+                // Used up until its regeneration time has passed.
                 e.rhythm.PutEnemy(EnemyType.EARTH, Direction.S, 2);
                 e.HandleInput(GameFixture.Press(Keys.I));
                 Assert.Equal(3, e.kills);

@@ -21,6 +21,7 @@ namespace ValviVan.Tests
             game.Run(() =>
             {
                 game.Reset();
+                GameScreen title = GameFixture.Screens[0];
                 StoryMenu.PlayLevel(0);
                 GameEngine e = Play.Loaded(game);
                 e.infiniteTime = TimeSpan.FromSeconds(44);
@@ -45,6 +46,7 @@ namespace ValviVan.Tests
                 game.Frames(1);
                 Assert.Equal(2, GameFixture.Screens.Length);
                 Assert.IsType<TitleScreen>(GameFixture.Screens[0]);
+                Assert.NotSame(title, GameFixture.Screens[0]);
                 Assert.IsType<Splash>(GameFixture.Screens[1]);
                 Assert.True(Global.IsTrial);
             });
