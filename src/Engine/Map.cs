@@ -478,18 +478,20 @@ namespace ValviVan.Engine
                 map[dir][i].showTime = map[dir][i].totalShowTime;
                 map[dir][i].showElement = elem;
             }
-            Enemy target = map[dir][mapIndex].enemy;
+            // The spot is kept: killing a time enemy recasts the map, which can leave fewer spots.
+            MapSpot spot = map[dir][mapIndex];
+            Enemy target = spot.enemy;
 
 
             target.HitBy(elem);
             // Only rings not flagged as enemy rings are set off by the player's spell.
-            if (map[dir][mapIndex].HasPowerRing && !map[dir][mapIndex].powerRing.isEnemy)
+            if (spot.HasPowerRing && !spot.powerRing.isEnemy)
             {
-                map[dir][mapIndex].powerRing.Activate();
-                map[dir][mapIndex].powerRing = null;
+                spot.powerRing.Activate();
+                spot.powerRing = null;
             }
 
-            return map[dir][mapIndex].note;
+            return spot.note;
         }
 
         /**
@@ -553,8 +555,11 @@ namespace ValviVan.Engine
                 {
                     engineReference.input.ReportKill(e.Value, path, beat);
                 }
-                map[(int)path][beat].enemy.Kill();
+                // The spot is cleared before Kill: a time enemy's Kill recasts the map, which can
+                // leave fewer spots than beat.
+                Enemy killed = map[(int)path][beat].enemy;
                 map[(int)path][beat].enemy = null;
+                killed.Kill();
 				// A BEATCHANGE enemy at the start of the path counts the kills made on its path.
 				if(map[(int)path][0].HasEnemy && map[(int)path][0].enemy.thisType == EnemyType.BEATCHANGE)
 				{

@@ -40,7 +40,7 @@ namespace ValviVan.Tests
                 MainMenu menu = new MainMenu();
                 Global.gameProperties.screenManager.AddScreen(menu, PlayerIndex.One);
                 menu.HandleInput(GameFixture.Press(Keys.Enter));
-                game.FramesUntil(() => { Play.ServeLoads(); return GameFixture.Top<Pause>() != null; });
+                game.FramesUntil(() => GameFixture.Top<Pause>() != null);
 
                 // Two pages: right, left, select stays on page two; left, right, select slides away.
                 Pause pages = GameFixture.Top<Pause>();

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -11,11 +10,6 @@ namespace ValviVan.Tests
 {
     static class Play
     {
-        // The real game loop (SdlGamePlatform.RunLoop) runs the graphics work that loader threads
-        // queue for the game thread after each frame; RunOneFrame does not.
-        internal static readonly Action ServeLoads = (Action)Delegate.CreateDelegate(typeof(Action),
-            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public));
-
         static readonly GameTime tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
         /// <summary>
@@ -24,7 +18,7 @@ namespace ValviVan.Tests
         /// </summary>
         internal static GameEngine Loaded(GameFixture game)
         {
-            game.FramesUntil(() => { ServeLoads(); return GameFixture.Top<Pause>() != null; });
+            game.FramesUntil(() => GameFixture.Top<Pause>() != null);
             GameFixture.Top<Pause>().HandleInput(GameFixture.Press(Keys.Escape));
             game.FramesUntil(() => GameFixture.Top<Pause>() == null && GameFixture.Top<LoaderScreen>() == null);
             return Global.gameProperties.engineReference;
@@ -32,7 +26,7 @@ namespace ValviVan.Tests
 
         internal static GameEngine Running(GameFixture game, GameEngine engine)
         {
-            game.FramesUntil(() => { ServeLoads(); return engine.isRunning; });
+            game.FramesUntil(() => engine.isRunning);
             return engine;
         }
 
@@ -198,8 +192,9 @@ namespace ValviVan.Tests
                 Assert.Null(e.map.GetEnemy(Direction.S, 3));
                 Assert.Equal(EnemyType.TIMETRIANGLE, e.map.GetEnemy(Direction.S, 4));
 
-                // On the innermost spot of the path the triangle stays on it.
-                e.rhythm.PutEnemy(EnemyType.TIMECHANGE, Direction.W, 8);
+                // Spot 12 of the 7/8 path lies past the 4/4 path its death brings back: the
+                // triangle stays on the innermost spot.
+                e.rhythm.PutEnemy(EnemyType.TIMECHANGE, Direction.W, 12);
                 e.input.Cast(Element.WIND, Direction.W);
                 Assert.Equal(EnemyType.TIMETRIANGLE, e.map.GetEnemy(Direction.W, 8));
             });
