@@ -68,62 +68,37 @@ namespace ValviVan.Pipeline
     {
         public override SongContent Import(string filename, ContentImporterContext context)
         {
-            ContentIdentity identity = new ContentIdentity(filename, "SongImporter");
-            XElement root = Xml.Load(filename, "song", identity);
+            XElement root = XDocument.Load(filename).Root;
 
             SongContent song = new SongContent();
-            song.Name = Xml.String(root, "name", identity);
-            if (song.Name.Length == 0)
-                throw new InvalidContentException("The song name is empty.", identity);
-            song.Bpm = Xml.Int(root, "bpm", identity, 1);
-            song.Beats = Xml.Int(root, "beats", identity, 1);
-            song.NoteValue = Xml.Int(root, "noteValue", identity, 1);
-            song.Key = Xml.String(root, "key", identity).Trim();
-            if (song.Key.Split(' ').Length != 2)
-                throw new InvalidContentException("The key must be a letter and a mode, e.g. \"C Major\".", identity);
-            song.Repeat = Xml.Int(root, "repeat", identity, -1);
-            song.Structure = Xml.String(root, "structure", identity).Trim();
-            if (song.Structure.Length == 0)
-                throw new InvalidContentException("The structure is empty.", identity);
+            song.Name = (string)root.Attribute("name");
+            song.Bpm = (int)root.Attribute("bpm");
+            song.Beats = (int)root.Attribute("beats");
+            song.NoteValue = (int)root.Attribute("noteValue");
+            song.Key = (string)root.Attribute("key");
+            song.Repeat = (int)root.Attribute("repeat");
+            song.Structure = (string)root.Attribute("structure");
 
-            HashSet<char> names = new HashSet<char>();
             foreach (XElement sectionElement in root.Elements("section"))
             {
-                string name = Xml.String(sectionElement, "name", identity);
-                if (name.Length != 1 || !names.Add(name[0]))
-                    throw new InvalidContentException("Section name '" + name + "' is not one character or is used twice.", identity);
-
                 SongSection section = new SongSection();
-                section.Name = name[0];
+                section.Name = ((string)sectionElement.Attribute("name"))[0];
                 foreach (XElement phraseElement in sectionElement.Elements("phrase"))
                 {
                     SongPhrase phrase = new SongPhrase();
-                    phrase.PlayTimes = Xml.OptionalInt(phraseElement, "playTimes", 1, identity);
-                    phrase.EnemyPart = Xml.OptionalString(phraseElement, "enemyPart", "").Trim();
-
-                    HashSet<string> partNames = new HashSet<string>(StringComparer.Ordinal);
+                    phrase.PlayTimes = (int?)phraseElement.Attribute("playTimes") ?? 1;
+                    phrase.EnemyPart = (string)phraseElement.Attribute("enemyPart") ?? "";
                     foreach (XElement partElement in phraseElement.Elements("part"))
                     {
                         SongPart part;
-                        part.Name = Xml.String(partElement, "name", identity);
-                        part.File = Xml.String(partElement, "file", identity);
-                        if (part.Name.Length == 0 || part.File.Length == 0 || !partNames.Add(part.Name))
-                            throw new InvalidContentException("Section " + name + " has a part with an empty name or file, or two parts named '" + part.Name + "' in one phrase.", identity);
+                        part.Name = (string)partElement.Attribute("name");
+                        part.File = (string)partElement.Attribute("file");
                         phrase.Parts.Add(part);
                     }
-                    // Phrase.LoadContent takes the phrase length from its parts.
-                    if (phrase.Parts.Count == 0)
-                        throw new InvalidContentException("Section " + name + " has a phrase with no part.", identity);
                     section.Phrases.Add(phrase);
                 }
-                if (section.Phrases.Count == 0)
-                    throw new InvalidContentException("Section " + name + " has no phrase.", identity);
                 song.Sections.Add(section);
             }
-
-            foreach (char letter in song.Structure)
-                if (!names.Contains(letter))
-                    throw new InvalidContentException("The structure names section '" + letter + "', which is not defined.", identity);
 
             return song;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content.Pipeline;
@@ -55,50 +54,28 @@ namespace ValviVan.Pipeline
     {
         public override SpriteSheetContent Import(string filename, ContentImporterContext context)
         {
-            ContentIdentity identity = new ContentIdentity(filename, "SpriteSheetImporter");
-            XElement root = Xml.Load(filename, "spritesheet", identity);
+            XElement root = XDocument.Load(filename).Root;
 
             SpriteSheetContent sheet = new SpriteSheetContent();
-            sheet.TileSize = new Vector2(
-                Xml.Int(root, "tileWidth", identity, 1),
-                Xml.Int(root, "tileHeight", identity, 1));
+            sheet.TileSize = new Vector2((int)root.Attribute("tileWidth"), (int)root.Attribute("tileHeight"));
 
             foreach (XElement texture in root.Elements("texture"))
-            {
-                string name = texture.Value.Trim();
-                if (name.Length == 0)
-                    throw new InvalidContentException("A texture element is empty.", identity);
-                sheet.Textures.Add(name);
-            }
-            if (sheet.Textures.Count == 0)
-                throw new InvalidContentException("The sheet names no texture.", identity);
+                sheet.Textures.Add(texture.Value.Trim());
 
-            HashSet<string> names = new HashSet<string>(StringComparer.Ordinal);
             foreach (XElement animationElement in root.Elements("animation"))
             {
                 SheetAnimation animation = new SheetAnimation();
-                animation.Name = Xml.String(animationElement, "name", identity);
-                if (animation.Name.Length == 0 || !names.Add(animation.Name))
-                    throw new InvalidContentException("Animation name '" + animation.Name + "' is empty or used twice.", identity);
-
+                animation.Name = (string)animationElement.Attribute("name");
                 foreach (XElement frameElement in animationElement.Elements("frame"))
                 {
                     SheetFrame frame;
-                    frame.Id = Xml.Int(frameElement, "id", identity, 0);
-                    frame.Length = Xml.Int(frameElement, "length", identity, 1);
-                    frame.Texture = Xml.OptionalInt(frameElement, "texture", 0, identity);
-                    if (frame.Texture < 0 || frame.Texture >= sheet.Textures.Count)
-                        throw new InvalidContentException("Animation '" + animation.Name + "' has a frame with texture " +
-                            frame.Texture + " but the sheet has " + sheet.Textures.Count + " textures.", identity);
+                    frame.Id = (int)frameElement.Attribute("id");
+                    frame.Length = (int)frameElement.Attribute("length");
+                    frame.Texture = (int?)frameElement.Attribute("texture") ?? 0;
                     animation.Frames.Add(frame);
                 }
-                if (animation.Frames.Count == 0)
-                    throw new InvalidContentException("Animation '" + animation.Name + "' has no frame.", identity);
-
                 sheet.Animations.Add(animation);
             }
-            if (sheet.Animations.Count == 0)
-                throw new InvalidContentException("The sheet has no animation.", identity);
 
             return sheet;
         }
@@ -142,60 +119,6 @@ namespace ValviVan.Pipeline
         public override string GetRuntimeType(TargetPlatform targetPlatform)
         {
             return "ValviVan.SpriteSheet, ValviVan";
-        }
-    }
-
-    /// <summary>Small helpers shared by the importers.</summary>
-    static class Xml
-    {
-        public static XElement Load(string filename, string rootName, ContentIdentity identity)
-        {
-            XDocument document;
-            try
-            {
-                document = XDocument.Load(filename);
-            }
-            catch (Exception e)
-            {
-                throw new InvalidContentException("Not readable XML: " + e.Message, identity, e);
-            }
-            if (document.Root == null || document.Root.Name.LocalName != rootName)
-                throw new InvalidContentException("The root element must be <" + rootName + ">.", identity);
-            return document.Root;
-        }
-
-        public static string String(XElement element, string attribute, ContentIdentity identity)
-        {
-            XAttribute a = element.Attribute(attribute);
-            if (a == null)
-                throw new InvalidContentException("<" + element.Name.LocalName + "> lacks the attribute " + attribute + ".", identity);
-            return a.Value;
-        }
-
-        public static string OptionalString(XElement element, string attribute, string fallback)
-        {
-            XAttribute a = element.Attribute(attribute);
-            return a == null ? fallback : a.Value;
-        }
-
-        public static int Int(XElement element, string attribute, ContentIdentity identity, int minimum)
-        {
-            return Parse(element, attribute, String(element, attribute, identity), identity, minimum);
-        }
-
-        public static int OptionalInt(XElement element, string attribute, int fallback, ContentIdentity identity)
-        {
-            XAttribute a = element.Attribute(attribute);
-            return a == null ? fallback : Parse(element, attribute, a.Value, identity, int.MinValue);
-        }
-
-        static int Parse(XElement element, string attribute, string text, ContentIdentity identity, int minimum)
-        {
-            int value;
-            if (!int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) || value < minimum)
-                throw new InvalidContentException("<" + element.Name.LocalName + "> " + attribute + "=\"" + text +
-                    "\" is not a whole number of at least " + minimum + ".", identity);
-            return value;
         }
     }
 }
