@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using ValviVan.Engine;
 using ValviVan.GameScreens;
 using Xunit;
@@ -13,8 +12,6 @@ namespace ValviVan.Tests
     /// </summary>
     static class Level2
     {
-        internal static readonly GameTime Tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
-
         internal static GameEngine Start(GameFixture game)
         {
             game.Reset();
@@ -35,15 +32,6 @@ namespace ValviVan.Tests
         internal static GameEngine Loaded(GameFixture game)
         {
             return Load(game, Start(game));
-        }
-
-        internal static GameEngine Running(GameFixture game)
-        {
-            GameEngine engine = Loaded(game);
-            game.FramesUntil(() => GameFixture.Top<Pause>() != null);
-            GameFixture.Top<Pause>().HandleInput(GameFixture.Press(Keys.Escape));
-            game.FramesUntil(() => engine.isRunning);
-            return engine;
         }
     }
 

@@ -10,7 +10,7 @@ namespace ValviVan.Tests
 {
     static class Play
     {
-        static readonly GameTime tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+        internal static readonly GameTime Tick = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
         /// <summary>
         /// Waits for the level's instructions and sends them away, and for the loader to leave (the
@@ -52,7 +52,7 @@ namespace ValviVan.Tests
         internal static void Cast(GameEngine engine, Keys lane, Keys element)
         {
             engine.HandleInput(GameFixture.Hold(new[] { lane }, element));
-            engine.rhythm.Update(tick);
+            engine.rhythm.Update(Tick);
             engine.HandleInput(new InputState());
         }
 

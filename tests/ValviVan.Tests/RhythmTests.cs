@@ -20,19 +20,20 @@ namespace ValviVan.Tests
         {
             game.Run(() =>
             {
-                GameEngine engine = Level2.Running(game);
+                game.Reset();
+                GameEngine engine = Play.Level(game, 2);
                 Rhythm rhythm = engine.rhythm;
                 // The start the countdown makes: the measure restarts on a beat.
                 engine.Prepare();
                 engine.Play();
-                rhythm.Update(Level2.Tick);
+                rhythm.Update(Play.Tick);
                 Assert.Equal(0, rhythm.NextBigPosition);
                 Assert.Equal(0, rhythm.TimeToNextBig);
                 Assert.True(engine.input.TakingInput);
 
                 // 120 bpm in 4/4: a beat is 500 ms, eight 32nds of 62.5 ms; the window is 150 ms.
                 Thread.Sleep(250);
-                rhythm.Update(Level2.Tick);
+                rhythm.Update(Play.Tick);
                 Assert.Equal(8, rhythm.NextBigPosition);
                 Assert.Equal(0, rhythm.LastBigPosition);
                 Assert.InRange(rhythm.TimeFromLastBig, 187.5, 312.5);
