@@ -248,6 +248,7 @@ namespace ValviVan.Engine
         public void Advance(int value, TimeSignature signature)
         {
             int enemiesKilledByTiki = 0;
+            List<Enemy> reached = new List<Enemy>();
             
             for (int p = 0; p < map.Length; p++)
 				if (p >= engineReference.pathsAllowed.Length || engineReference.pathsAllowed[p])
@@ -302,11 +303,16 @@ namespace ValviVan.Engine
                                 {
                                     enemiesKilledByTiki++;
                                 }
+                                reached.Add(path[i].enemy);
                                 path[i].enemy = null;
                             }
                         }
                     }
                 }
+
+            // Enemies that reached the figure leave through their Kill once every path has moved,
+            // since a time enemy's Kill puts its old signature back and recasts the map.
+            reached.ForEach(enemy => enemy.Kill());
 
             // Damage, the avatar animation and the loss report happen once per advance, however
             // many enemies got through.

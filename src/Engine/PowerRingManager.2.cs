@@ -190,12 +190,15 @@ namespace ValviVan.Engine
         {
             engineReference.Score(-5);
             // This is the same free-path search as SpeedSummonRing, but it summons TIMECHANGE
-            // instead of BEATCHANGE.
+            // instead of BEATCHANGE. The enemy's constructor switches to 7/8 before the map places
+            // it, so only lanes on in this level count, and none while a time enemy lives (its
+            // death would bring back the 7/8 it was made in).
             List<int> options = new List<int>(); //options for which paths are uninfested.
             int pick = -1;
             for (int i = 0; i < engineReference.map.PathCount; i++)
             {
-                options.Add(i);
+                if ((i >= engineReference.pathsAllowed.Length || engineReference.pathsAllowed[i]) && engineReference.map.CountEnemy(EnemyType.TIMECHANGE) == 0)
+                    options.Add(i);
             }
 
             while(options.Count > 0)

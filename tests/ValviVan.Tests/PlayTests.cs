@@ -199,5 +199,22 @@ namespace ValviVan.Tests
                 Assert.Equal(EnemyType.TIMETRIANGLE, e.map.GetEnemy(Direction.W, 8));
             });
         }
+
+        [Fact]
+        public void ATimeEnemyThatReachesTheTreeBringsBackFourFourAndTheSongGoesOn()
+        {
+            game.Run(() =>
+            {
+                game.Reset();
+                GameEngine e = Play.Level(game, 0);
+                e.rhythm.PutEnemy(EnemyType.TIMECHANGE, Direction.N, 14);
+                Assert.Equal(15, e.map.PathLength);
+                game.FramesUntil(() => e.tikiHealth < GameEngine.TIKIHEALTHSTART, 120);
+                Assert.Equal(9, e.map.PathLength);
+                Assert.Equal(4, e.rhythm.timeSignature.beats);
+                // The measure step comes again and the song leaves its intro.
+                game.FramesUntil(() => e.rhythm.currentSong.CurrentSection() == 'A', 400);
+            });
+        }
     }
 }

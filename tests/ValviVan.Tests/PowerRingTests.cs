@@ -61,5 +61,28 @@ namespace ValviVan.Tests
                 game.FramesUntil(() => Rings(e.map) > 0, 240);
             });
         }
+
+        [Fact]
+        public void ATimeSummonRingOnFourLanesOnlyMakesATimeEnemyWhereItCanStand()
+        {
+            game.Run(() =>
+            {
+                game.Reset();
+                GameEngine e = Play.Level(game, 0);
+                PowerRingManager rings = new PowerRingManager(e);
+                for (int i = 0; i < 8; i++)
+                {
+                    // A second ring while the time enemy lives summons no other.
+                    rings.CreatePowerRing(PowerRingType.TIMESUMMON, Direction.N, 5).Activate();
+                    rings.CreatePowerRing(PowerRingType.TIMESUMMON, Direction.N, 5).Activate();
+                    Assert.Equal(7, e.rhythm.timeSignature.beats);
+                    Assert.Equal(1, e.map.CountEnemy(EnemyType.TIMECHANGE));
+                    Direction lane = new[] { Direction.N, Direction.E, Direction.S, Direction.W }.Single(d => e.map.GetEnemy(d, 0) == EnemyType.TIMECHANGE);
+                    e.map.RemoveEnemy(lane, 0);
+                    e.map.ReallyRemoveEnemy(lane, 0);
+                    Assert.Equal(4, e.rhythm.timeSignature.beats);
+                }
+            });
+        }
     }
 }
