@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -35,6 +36,15 @@ namespace ValviVan.Tests
                     GameEngine e = Play.Running(game, Global.gameProperties.engineReference);
                     Assert.True(e.IsInfinite);
                     Assert.Equal("Rain", e.rhythm.currentSong.name);
+                    // Three minutes into Rain, still playing, the game gets harder.
+                    Assert.Equal(1, e.minenemies);
+                    for (int i = 0; i < 45; i++)
+                    {
+                        e.rhythm.currentSong.PlayNext();
+                        e.rhythm.Update(new GameTime(TimeSpan.Zero, e.rhythm.currentSong.MeasureDuration));
+                    }
+                    Assert.Equal(2, e.minenemies);
+                    Assert.False(e.rhythm.currentSong.SongIsOver);
                     Play.EndSong(game, e);
                     Assert.Equal("Storm", e.rhythm.currentSong.name);
                     Assert.Equal(RunMode.PLAY, e.runMode);

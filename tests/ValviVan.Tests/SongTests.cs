@@ -94,8 +94,8 @@ namespace ValviVan.Tests
                 Song rain = Global.gameProperties.content.Load<Song>("Song/Rain/Rain");
                 rain.LoadContent();
                 rain.Reset();
-                Assert.Equal(13, rain.Measures);
-                Assert.Equal(TimeSpan.FromSeconds(52), rain.Length);
+                Assert.Equal(49, rain.Measures);
+                Assert.Equal(TimeSpan.FromSeconds(196), rain.Length);
 
                 rain.PlayNext();
                 rain.PlayNext();
