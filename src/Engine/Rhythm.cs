@@ -56,9 +56,9 @@ namespace ValviVan.Engine
         public double bpm { get; private set; }                     //BPM of new song
         /// <summary>
         /// A beat lasts 60000/bpm ms, times noteValue. Example: 120 bpm with noteValue 4 gives 2000
-        /// ms.
+        /// ms. A ring's tempo change is added to the song's bpm while it lasts.
         /// </summary>
-        public double MeasureLength { get { return 60000 / bpm * timeSignature.noteValue; } }   //The length of a whole measure in MS
+        public double MeasureLength { get { return 60000 / (bpm + engineReference.tempoAdjustment) * timeSignature.noteValue; } }   //The length of a whole measure in MS
         public double SmallestNoteLength { get { return MeasureLength / SMALLESTNOTE; } }       //MS in updates
         public int BigSpace { get { return NoteSpace(timeSignature.noteValue); } }             //The length of the beat note value (32/4th note=8)
         public int NoteSpace(int noteValue) { return SMALLESTNOTE / noteValue; }               //Similar, just user defined note

@@ -669,6 +669,20 @@ namespace ValviVan.GameScreens
                             }
                         }
 
+                        // A ring's multiplier and tempo change last only as long as the ring says.
+                        if (multiplierRemaining > TimeSpan.Zero)
+                        {
+                            multiplierRemaining -= gameTime.ElapsedGameTime;
+                            if (multiplierRemaining <= TimeSpan.Zero)
+                                multiplier = 1;
+                        }
+                        if (tempoRemaining > TimeSpan.Zero)
+                        {
+                            tempoRemaining -= gameTime.ElapsedGameTime;
+                            if (tempoRemaining <= TimeSpan.Zero)
+                                tempoAdjustment = 0;
+                        }
+
                         if (rhythm.SongIsOver)
                         {
                             if (Global.IsTrial)

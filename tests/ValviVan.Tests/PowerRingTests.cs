@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using System.Reflection;
 using ValviVan.Engine;
 using ValviVan.GameScreens;
@@ -82,6 +84,30 @@ namespace ValviVan.Tests
                     e.map.ReallyRemoveEnemy(lane, 0);
                     Assert.Equal(4, e.rhythm.timeSignature.beats);
                 }
+            });
+        }
+
+        [Fact]
+        public void TheMultiplierAndTempoRingsLastOnlyTheirTime()
+        {
+            game.Run(() =>
+            {
+                game.Reset();
+                GameEngine e = Play.Level(game, 2);
+                PowerRingManager rings = new PowerRingManager(e);
+                rings.CreatePowerRing(PowerRingType.MULTIPLIER, Direction.N, 5).Activate();
+                rings.CreatePowerRing(PowerRingType.REDUCETEMPO, Direction.N, 5).Activate();
+                Assert.Equal(60000 / 110.0 * 4, e.rhythm.MeasureLength);
+
+                e.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(10)), false, false);
+                Assert.Equal(2000, e.rhythm.MeasureLength);
+                int score = e.score.Value;
+                e.Score(10);
+                Assert.Equal(score + 20, e.score);
+
+                e.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(5)), false, false);
+                e.Score(10);
+                Assert.Equal(score + 30, e.score);
             });
         }
     }
