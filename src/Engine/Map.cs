@@ -143,9 +143,9 @@ namespace ValviVan.Engine
             {
                 if (input.GetNumberPressed() != null)
                 {
-                    // Number keys toggle a path on or off only when the number is a real path
-                    // index.
-                    if (input.GetNumberPressed().Value < PATHCOUNT)
+                    // Number keys toggle a path on or off only when the number indexes
+                    // pathsAllowed, which stays 8 long when the Konami code makes 16 paths.
+                    if (input.GetNumberPressed().Value < engineReference.pathsAllowed.Length)
                     {
                         engineReference.pathsAllowed[input.GetNumberPressed().Value] = !engineReference.pathsAllowed[input.GetNumberPressed().Value];
                     }

@@ -11,7 +11,8 @@ namespace ValviVan.GameScreens
     /// <summary>
     /// Settings screen. Edits are held in the private fields below. Only APPLY writes them to
     /// Global and Config; the volumes are the exception, pushed to MusicManager every Update so
-    /// changes are heard at once. CANCEL restores the volumes captured on entry.
+    /// changes are heard at once. CANCEL restores the volumes captured on entry and writes the
+    /// config again.
     /// </summary>
     class OptionsMenu : Menu
     {
@@ -332,7 +333,7 @@ namespace ValviVan.GameScreens
                     break;
                 case APPLY:
                     // This is the only place the edited settings are committed; Config.Write
-                    // persists them.
+                    // persists them. CANCEL writes the settings from before again.
                     Global.fullscreen = fullscreen;
                     Config.colorBlind = colorblind;
                     Global.gameProperties.showHealthBar = healthbar;
@@ -343,9 +344,11 @@ namespace ValviVan.GameScreens
                     break;
                 case CANCEL:
                     // Only the volumes need restoring, since the other settings were never written
-                    // outside this screen.
+                    // outside this screen. A calibration confirmed meanwhile saved the live
+                    // volumes with its own setting, so the config is written again.
                     MusicManager.MusicVolume = startvolume;
                     MusicManager.SoundVolume = startsoundvolume;
+                    Config.Write();
                     ExitScreen();
                     break;
                 default:

@@ -89,8 +89,13 @@ namespace ValviVan.Tests
                     Press(menu, Keys.Right);
                     game.Frames(1);
                     Assert.Equal(0.4f, MusicManager.MusicVolume);
+                    // A display size calibration confirmed meanwhile saves with the live volume;
+                    // CANCEL saves the volume from before again.
+                    Open(new TitleSafeCalibration(false)).HandleInput(GameFixture.Press(Keys.Enter));
+                    Assert.Contains("volume=40", File.ReadAllLines(saved.OptionsFile));
                     Press(menu, Keys.Escape);
                     Assert.Equal(0.3f, MusicManager.MusicVolume);
+                    Assert.Contains("volume=30", File.ReadAllLines(saved.OptionsFile));
                     Assert.DoesNotContain(menu, GameFixture.Screens);
                 }
             });

@@ -216,5 +216,28 @@ namespace ValviVan.Tests
                 game.FramesUntil(() => e.rhythm.currentSong.CurrentSection() == 'A', 400);
             });
         }
+
+        [Fact]
+        public void WithTheKonamiCodeOnlyTheLaneKeysOfPathsAllowedToggleLanes()
+        {
+            game.Run(() =>
+            {
+                try
+                {
+                    game.Reset();
+                    Global.konami = true;
+                    GameEngine e = Play.Level(game, 0);
+                    Assert.Equal(16, e.map.PathCount);
+                    e.HandleInput(GameFixture.Press(Keys.D8));
+                    e.HandleInput(GameFixture.Press(Keys.D9));
+                    e.HandleInput(GameFixture.Press(Keys.D1));
+                    Assert.Equal(new[] { true, true, true, false, true, false, true, false }, e.pathsAllowed);
+                }
+                finally
+                {
+                    Global.konami = false;
+                }
+            });
+        }
     }
 }
