@@ -189,15 +189,17 @@ namespace ValviVan.Engine
         public override void Activate()
         {
             engineReference.Score(-5);
+            // The enemy's constructor switches to 7/8 before the map places it, so none is made
+            // while a time enemy lives (its death would bring back the 7/8 it was made in).
+            if (engineReference.map.CountEnemy(EnemyType.TIMECHANGE) > 0)
+                return;
             // This is the same free-path search as SpeedSummonRing, but it summons TIMECHANGE
-            // instead of BEATCHANGE. The enemy's constructor switches to 7/8 before the map places
-            // it, so only lanes on in this level count, and none while a time enemy lives (its
-            // death would bring back the 7/8 it was made in).
+            // instead of BEATCHANGE, and only on lanes that are on in this level.
             List<int> options = new List<int>(); //options for which paths are uninfested.
             int pick = -1;
             for (int i = 0; i < engineReference.map.PathCount; i++)
             {
-                if ((i >= engineReference.pathsAllowed.Length || engineReference.pathsAllowed[i]) && engineReference.map.CountEnemy(EnemyType.TIMECHANGE) == 0)
+                if (i >= engineReference.pathsAllowed.Length || engineReference.pathsAllowed[i])
                     options.Add(i);
             }
 
