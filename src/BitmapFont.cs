@@ -143,16 +143,16 @@ namespace ValviVan
                     //Now create the rectangle, but cropped.
                     Rectangle rect = GetGrid((char)c);
                     rect.X += startCrop;
-                    // Width becomes endCrop - startCrop; in a 32 wide cell with ink in columns 5
-                    // to 20 this gives X + 5 and width 15.
-                    rect.Width -= (startCrop + ((int)gridSize.X - endCrop));
+                    // Width becomes endCrop - startCrop + 1, since endCrop is inked too; in a 32
+                    // wide cell with ink in columns 5 to 20 this gives X + 5 and width 16.
+                    rect.Width -= (startCrop + ((int)gridSize.X - endCrop - 1));
 
                     //hardcoding the space width
                     if (c == ASCII_FIRST)
                     {
                         // A space has no visible pixels to measure, so its rectangle is set by
-                        // hand, reusing the value 32 as its width.
-                        rect.X = 16;
+                        // hand: its own cell, the first one, reusing the value 32 as its width.
+                        rect.X = 0;
                         rect.Width = ASCII_FIRST;
                     }
                     //Add the cropped rectangle to our dictionary.
@@ -342,13 +342,14 @@ namespace ValviVan
 
                 if (image[index] != null)
                 {
-                    // The origin is half the texture size and the position is moved by that half
-                    // scaled, so at angle zero the glyph keeps nearly the same top-left while
-                    // rotation pivots around that point.
+                    // The origin is half the glyph's rectangle (it is measured from the source
+                    // rectangle) and the position is moved by that half scaled, so at angle zero
+                    // the glyph keeps nearly the same top-left while rotation pivots around the
+                    // glyph's centre.
                     batch.Draw(image[index],
-                        position + new Vector2(textX, 0) + charOffsets[i] + scale * new Vector2(image[index].Width, image[index].Height) / 2,
+                        position + new Vector2(textX, 0) + charOffsets[i] + scale * new Vector2(grids[(byte)textChar[i]].Width, grids[(byte)textChar[i]].Height) / 2,
                         grids[(byte)textChar[i]],
-                        color, charAngles[i], new Vector2(image[index].Width / 2, image[index].Height / 2), scale, SpriteEffects.None, 0); //get the letter, find its grid, and draw it!
+                        color, charAngles[i], new Vector2(grids[(byte)textChar[i]].Width / 2, grids[(byte)textChar[i]].Height / 2), scale, SpriteEffects.None, 0); //get the letter, find its grid, and draw it!
                     textX += (int)((kern + grids[(byte)textChar[i]].Width) * scale);
                 }
             }
@@ -377,13 +378,15 @@ namespace ValviVan
 
             float yScale = (float)destination.Height / height;
 
+            // Justified by the width the glyphs take once scaled.
+            width = (int)(width * scale);
             switch (align)
             {
                 case Justification.CENTER:
                     destination.X = destination.X - width / 2 + destination.Width / 2;
                     break;
                 case Justification.RIGHT:
-                    destination.X = destination.X - width + destination.Width / 2;
+                    destination.X = destination.X - width + destination.Width;
                     break;
                 default:
                     break;
@@ -397,12 +400,16 @@ namespace ValviVan
                 if (isSplit)
                     index = ((byte)textChar[i]) - ASCII_FIRST;
 
-                batch.Draw(image[index],
-                    new Rectangle(destination.X + textX, destination.Y, (int)(grids[(byte)textChar[i]].Width * scale), (int)(grids[(byte)textChar[i]].Height * yScale)),
-                    grids[(byte)textChar[i]],
-                    color, 0, Vector2.Zero, SpriteEffects.None, 0); //get the letter, find its grid, and draw it!
-                
-                textX += (int)((kern + grids[(byte)textChar[i]].Width) * scale);
+                // In split mode a character with no image is skipped, as in the other draws.
+                if (image[index] != null)
+                {
+                    batch.Draw(image[index],
+                        new Rectangle(destination.X + textX, destination.Y, (int)(grids[(byte)textChar[i]].Width * scale), (int)(grids[(byte)textChar[i]].Height * yScale)),
+                        grids[(byte)textChar[i]],
+                        color, 0, Vector2.Zero, SpriteEffects.None, 0); //get the letter, find its grid, and draw it!
+
+                    textX += (int)((kern + grids[(byte)textChar[i]].Width) * scale);
+                }
             }
         }
 
@@ -580,7 +587,7 @@ namespace ValviVan
 
                 if (oldText.Length < length)
                 {
-                    for (int i = 0; i < length - oldText.Length; i++)
+                    for (int i = oldText.Length; i < length; i++)
                     {
                         oldText += " ";
                     }

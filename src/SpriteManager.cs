@@ -9,31 +9,38 @@ namespace ValviVan
 {
     /// <summary>
     /// Holds the sprites that register themselves on construction and advances each one every
-    /// update.
+    /// update. It holds them weakly, so a sprite the game drops can be collected; its finalizer
+    /// then removes it on the finalizer thread, hence the lock.
     /// </summary>
     class SpriteManager
     {
-        List<Sprite> sprites;
+        List<WeakReference<Sprite>> sprites;
         public SpriteManager()
         {
-            sprites = new List<Sprite>();
+            sprites = new List<WeakReference<Sprite>>();
         }
         public void AddSprite(Sprite sprite)
         {
-            sprites.Add(sprite);
+            lock (sprites)
+                sprites.Add(new WeakReference<Sprite>(sprite));
         }
         public void RemoveSprite(Sprite sprite)
         {
-            sprites.Remove(sprite);
+            // A collected sprite's reference is already empty, so empty ones go too.
+            lock (sprites)
+                sprites.RemoveAll(reference => !reference.TryGetTarget(out Sprite held) || held == sprite);
         }
         public void Update(GameTime gameTime)
         {
             // Walking from the end means removing the current sprite during the loop does not skip
             // any other.
-            for (int i = sprites.Count - 1; i >= 0; i--)
-            {
-                sprites[i].Update(gameTime);
-            }
+            lock (sprites)
+                for (int i = sprites.Count - 1; i >= 0; i--)
+                {
+                    Sprite sprite;
+                    if (sprites[i].TryGetTarget(out sprite))
+                        sprite.Update(gameTime);
+                }
         }
     }
 

@@ -98,5 +98,13 @@ namespace Microsoft.Xna.Framework.Net
         public bool AllowHostMigration { get; set; }
 
         public bool AllowJoinInProgress { get; set; }
+
+        /// <summary>
+        /// Pumps the session once a frame. Nobody else can join and no data arrives, so there is
+        /// nothing to take in.
+        /// </summary>
+        public void Update()
+        {
+        }
     }
 }

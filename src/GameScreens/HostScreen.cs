@@ -40,6 +40,8 @@ namespace ValviVan.GameScreens
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            // Pumped every frame, so joins and the gamer list stay current.
+            session.Update();
         }
         /// <summary>
         /// Lists every gamer in the session at 20-pixel steps, starting at y = 120.

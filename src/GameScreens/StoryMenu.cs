@@ -132,7 +132,9 @@ namespace ValviVan.GameScreens
         {
             levels = new List<Level>();
 
-            XDocument doc = XDocument.Load(TitleContainer.OpenStream("progression.xml"));
+            XDocument doc;
+            using (System.IO.Stream stream = TitleContainer.OpenStream("progression.xml"))
+                doc = XDocument.Load(stream);
             XmlReader read = doc.CreateReader();
 
 

@@ -159,9 +159,9 @@ namespace ValviVan.GameScreens
 			{
 				pressStart.Draw(batch, new Vector2(Global.gameProperties.virtualWidth/2, Global.gameProperties.virtualHeight - 300), 1.3f, BitmapFont.Justification.CENTER, Color.White);
 			}
-			// Drawn only in the second half of the fade-in. The overlay alpha is 1 -
-			// TransitionAlpha, e.g. 0.2 at 0.8.
-			if (ScreenState == ScreenState.TransitionOn && TransitionAlpha > 0.5f)
+			// Drawn through the whole fade-in. The overlay alpha is 1 - TransitionAlpha, e.g. 0.2
+			// at 0.8.
+			if (ScreenState == ScreenState.TransitionOn)
 			{
 				Color fadeToBlack = new Color(0f, 0f, 0f, 1f - TransitionAlpha);
 				if (ScreenState == ScreenState.TransitionOff)

@@ -7,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -95,6 +96,34 @@ namespace ValviVan.Tests
         internal static T Top<T>() where T : GameScreen
         {
             return Screens.OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>
+        /// Draws into a new render target cleared to the given colour and returns its pixels,
+        /// row by row.
+        /// </summary>
+        internal static Color[] Render(int width, int height, Color clear, Action<SpriteBatch> draw)
+        {
+            GraphicsDevice device = Global.game.GraphicsDevice;
+            using (RenderTarget2D target = new RenderTarget2D(device, width, height))
+            using (SpriteBatch batch = new SpriteBatch(device))
+            {
+                device.SetRenderTarget(target);
+                try
+                {
+                    device.Clear(clear);
+                    batch.Begin();
+                    draw(batch);
+                    batch.End();
+                }
+                finally
+                {
+                    device.SetRenderTarget(null);
+                }
+                Color[] pixels = new Color[width * height];
+                target.GetData(pixels);
+                return pixels;
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ValviVan.GameScreens;
 using Xunit;
@@ -34,6 +35,13 @@ namespace ValviVan.Tests
                 GameFixture.Top<TitleScreen>().HandleInput(GameFixture.Press(Keys.Enter));
                 Assert.IsType<MainMenu>(GameFixture.Screens.Last());
                 Assert.False(Global.konami);
+
+                // Every frame draws with the same batches, and the fade helper darkens what it covers.
+                SpriteBatch batch = ScreenManager.alphabatch;
+                game.Frames(1);
+                Assert.Same(batch, ScreenManager.alphabatch);
+                Color[] faded = GameFixture.Render(4, 4, Color.White, unused => Global.gameProperties.screenManager.FadeBackBufferToBlack(1));
+                Assert.Equal(Color.Black, faded[5]);
             });
         }
     }

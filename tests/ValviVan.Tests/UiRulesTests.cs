@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -94,10 +96,69 @@ namespace ValviVan.Tests
                 Assert.Equal("01:23", BitmapFont.FormatTime("00:01:23.4500000"));
                 Assert.Equal("5", BitmapFont.FormatTime("5"));
 
-                // Every placeholder glyph is inked across its 24 columns, cropped to 23; a space is 32.
+                // Every placeholder glyph is inked across its 24 columns, all kept; a space is 32.
                 BitmapFont font = Global.gameProperties.gameFont;
-                Assert.Equal((23 + 2 + 32 + 2 + 23 + 2) * 2, font.GetStringWidth("A A", 2));
-                Assert.Equal(65, font.GetStringWidth("AA", 1.3f));
+                Assert.Equal((24 + 2 + 32 + 2 + 24 + 2) * 2, font.GetStringWidth("A A", 2));
+                Assert.Equal(67, font.GetStringWidth("AA", 1.3f));
+            });
+        }
+
+        /// <summary>
+        /// The bounds of what the draw inks on a 400 by 200 target.
+        /// </summary>
+        static Rectangle Ink(Action<SpriteBatch> draw)
+        {
+            Color[] pixels = GameFixture.Render(400, 200, Color.Transparent, draw);
+            int left = 400, top = 200, right = -1, bottom = -1;
+            for (int i = 0; i < pixels.Length; i++)
+                if (pixels[i].A > 0)
+                {
+                    left = Math.Min(left, i % 400);
+                    right = Math.Max(right, i % 400);
+                    top = Math.Min(top, i / 400);
+                    bottom = Math.Max(bottom, i / 400);
+                }
+            return right < 0 ? Rectangle.Empty : new Rectangle(left, top, right - left + 1, bottom - top + 1);
+        }
+
+        [Fact]
+        public void FontsJustifyTextInARectangleByItsScaledWidthTurnGlyphsInPlaceAndSlotTextGrows()
+        {
+            game.Run(() =>
+            {
+                // "AA" measures 2 * (24 + 2) by 40, so a 300 by 80 box draws it at scale 2: 100
+                // inked columns, the trailing kern (4) left blank.
+                BitmapFont font = Global.gameProperties.gameFont;
+                Rectangle box = new Rectangle(50, 20, 300, 80);
+                Assert.Equal(new Rectangle(246, 20, 100, 80), Ink(batch => font.DrawString(batch, "AA", box, BitmapFont.Justification.RIGHT, Color.White)));
+                Assert.Equal(new Rectangle(148, 20, 100, 80), Ink(batch => font.DrawString(batch, "AA", box, BitmapFont.Justification.CENTER, Color.White)));
+
+                // A split font whose folder has no image for 'B' skips it.
+                string folder = Path.Combine("Content", "Engine", "Ui", "gamefont-part");
+                Directory.CreateDirectory(folder);
+                try
+                {
+                    File.Copy(Path.Combine("Content", "Engine", "Ui", "gamefont", "65.xnb"), Path.Combine(folder, "65.xnb"));
+                    BitmapFont part = new BitmapFont("Engine/Ui/gamefont-part", true);
+                    Assert.Equal(new Rectangle(50, 20, 48, 80), Ink(batch => part.DrawString(batch, "BA", box, BitmapFont.Justification.LEFT, Color.White)));
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                }
+
+                // A sheet font's 24 by 32 glyph turns about its own centre.
+                Rectangle turned = Ink(batch => Global.gameProperties.damageFont.DrawString(batch, new[] { 0.2f }, null, "0", new Vector2(100, 100), 1, BitmapFont.Justification.LEFT, Color.White));
+                Assert.InRange(turned.Center.X, 111, 113);
+                Assert.InRange(turned.Center.Y, 115, 117);
+                Assert.True(turned.Width > 24 && turned.Height > 32);
+
+                // Slot text from "1" to "12345", four letters in: "1234" and the old text's padding.
+                SlotText slot = new SlotText(font, "12345", "1", TimeSpan.FromMilliseconds(120), TimeSpan.FromMilliseconds(40));
+                slot.Animate();
+                for (int i = 0; i < 4; i++)
+                    slot.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(40)));
+                Assert.Equal(4 * (24 + 2) + 32, Ink(batch => slot.Draw(batch, new Vector2(10, 100), 1, BitmapFont.Justification.LEFT, Color.White)).Width);
             });
         }
 
@@ -110,6 +171,12 @@ namespace ValviVan.Tests
         {
             foreach (int ms in milliseconds)
                 sprite.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static WeakReference Dropped(SpriteSheet sheet)
+        {
+            return new WeakReference(new Sprite(sheet));
         }
 
         [Fact]
@@ -156,6 +223,13 @@ namespace ValviVan.Tests
                 Assert.True(sprite.isPlaying);
                 Step(sprite, 1);
                 Assert.False(sprite.isPlaying);
+
+                // A sprite the game no longer holds is collected.
+                WeakReference dropped = Dropped(sheet);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.False(dropped.IsAlive);
 
                 SpriteBatch batch = new SpriteBatch(Global.game.GraphicsDevice);
                 batch.Begin();
