@@ -62,7 +62,7 @@ namespace ValviVan
 
 
             // FileMode.Create empties an existing file, so it holds only the lines written below.
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(Profile.storageContainer.OpenFile("options.ini", System.IO.FileMode.Create));
+            using System.IO.StreamWriter sw = new System.IO.StreamWriter(Profile.storageContainer.OpenFile("options.ini", System.IO.FileMode.Create));
             sw.WriteLine("width=" + Global.gameProperties.targetWidth);
             sw.WriteLine("height=" + Global.gameProperties.targetHeight);
 
@@ -102,7 +102,7 @@ namespace ValviVan
             if (Profile.storageContainer == null) return;
             if (Profile.storageContainer.FileExists("options.ini"))
             {
-                System.IO.StreamReader sr = new System.IO.StreamReader(Profile.storageContainer.OpenFile("options.ini", System.IO.FileMode.Open));
+                using System.IO.StreamReader sr = new System.IO.StreamReader(Profile.storageContainer.OpenFile("options.ini", System.IO.FileMode.Open));
 
                 while (!sr.EndOfStream)
                 {
@@ -110,17 +110,18 @@ namespace ValviVan
                     string[] parts = line.Split('=');
 
                     // Keys match in any letter case, and a line with an unknown key is skipped.
-                    // Flags are on only when the value is exactly 1.
+                    // Flags are on only when the value is exactly 1. Volumes may have a fraction,
+                    // as older files were written with one.
                     switch (parts[0].ToLower())
                     {
                         case "fullscreen":
                             Global.fullscreen = (parts[1] == "1");
                             break;
                         case "volume":
-                            MusicManager.MusicVolume = Convert.ToInt32(parts[1]) / 100.0f;
+                            MusicManager.MusicVolume = Convert.ToSingle(parts[1]) / 100.0f;
                             break;
                         case "soundvolume":
-                            MusicManager.SoundVolume = Convert.ToInt32(parts[1]) / 100.0f;
+                            MusicManager.SoundVolume = Convert.ToSingle(parts[1]) / 100.0f;
                             break;
                         case "colorblind":
                             colorBlind = (parts[1] == "1");

@@ -46,6 +46,10 @@ namespace ValviVan
                     if (Complete(a))
                         ++count;
 
+                // A profile with no levels yet is at 0, not 0 / 0.
+                if (rank.Length == 0)
+                    return 0;
+
                 return ((float)count / (float)rank.Length);
             }
         }
@@ -188,15 +192,15 @@ namespace ValviVan
                     result.AsyncWaitHandle.WaitOne();
                     StorageContainer container;
 
-                    // Retries the end call until it succeeds, and loops again if it keeps
-                    // throwing.
+                    // The end call is made once: a device that throws there (removed while
+                    // opening) gives no container, as a missing device does.
                     while (true)
                         try
                         {
                             container = Global.storageDevice.EndOpenContainer(result);
                             break;
                         }
-                        catch (InvalidOperationException e) { }
+                        catch (InvalidOperationException e) { container = null; break; }
 
                     result.AsyncWaitHandle.Close();
 
@@ -262,7 +266,7 @@ namespace ValviVan
             // Layout read in order: level count, that many unlocked flags, that many ranks,
             // highscore count, then name, time in milliseconds as a double and kills for each
             // entry. It must match Save exactly.
-            BinaryReader reader = new BinaryReader(container.OpenFile(profileName + ".esv", FileMode.Open));
+            using BinaryReader reader = new BinaryReader(container.OpenFile(profileName + ".esv", FileMode.Open));
             Profile.profileName = profileName;
 
             //Get the # of unlocked tutorials
@@ -293,7 +297,7 @@ namespace ValviVan
             // is built rather than failing the load.
             if (container.FileExists("ohs.bin"))
             {
-                BinaryReader scoreReader = new BinaryReader(container.OpenFile("ohs.bin", FileMode.Open));
+                using BinaryReader scoreReader = new BinaryReader(container.OpenFile("ohs.bin", FileMode.Open));
                 topScores = new TopScoreListContainer(scoreReader);
                 scoreReader.Close();
             }
@@ -425,12 +429,12 @@ namespace ValviVan
             if (container == null) return;
             // Writes the online score list through the storageContainer field, not the container
             // argument, so the two are expected to be the same open container.
-            BinaryWriter writer1 = new BinaryWriter(storageContainer.OpenFile("ohs.bin", FileMode.Create));
+            using BinaryWriter writer1 = new BinaryWriter(storageContainer.OpenFile("ohs.bin", FileMode.Create));
             topScores.save(writer1);
             writer1.Close();
                             
             // FileMode.Create replaces the whole profile file. Field order must match Load.
-            BinaryWriter writer = new BinaryWriter(container.OpenFile(profileName + ".esv", FileMode.Create));
+            using BinaryWriter writer = new BinaryWriter(container.OpenFile(profileName + ".esv", FileMode.Create));
             //Write the amount of tutorials
             writer.Write(unlocked.Length);
 

@@ -152,12 +152,12 @@ namespace ValviVan.Tests
                 using (SavedState saved = new SavedState(game))
                 {
                     Global.fullscreen = true;
-                    File.WriteAllLines(saved.OptionsFile, new[] { "VOLUME=40", "SoundVolume=70", "# note", "bogus=5",
+                    File.WriteAllLines(saved.OptionsFile, new[] { "VOLUME=40", "SoundVolume=70.5", "# note", "bogus=5",
                         "fullscreen=yes", "colorblind=1", "healthbar=0", "titlesafewidth=1601", "titlesafeheight=901",
                         "displayoffset=-12" });
                     Config.Read();
                     Assert.Equal(0.4f, MusicManager.MusicVolume);
-                    Assert.Equal(0.7f, MusicManager.SoundVolume);
+                    Assert.Equal(0.705f, MusicManager.SoundVolume);
                     Assert.False(Global.fullscreen);
                     Assert.True(Config.colorBlind);
                     Assert.False(Global.gameProperties.showHealthBar);
