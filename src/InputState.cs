@@ -530,7 +530,7 @@ namespace ValviVan
 					if (tempresult < bestresult && Global.gameProperties.engineReference.pathsAllowed[(int)diry.IsDirection()])
 					{
 						bestresult = tempresult;
-						bestsolution = diry;
+						bestsolution = (int)diry.IsDirection();
 					}
 				}
 				if (bestsolution != -1)

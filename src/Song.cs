@@ -64,8 +64,9 @@ namespace ValviVan
         public bool CanSpawn { get { return currentSection < structure.Length && structure[currentSection] != 'I'; } }
 
         /// <summary>
-        /// Counts one phrase as one measure. Math.Max keeps a repeat of 0 or -1 counting the
-        /// structure once, so an endless song reports the length of a single pass.
+        /// Counts one phrase as one measure, over the repeat + 1 passes the song plays. Math.Max
+        /// keeps a repeat of -1 counting the structure once, so an endless song reports the length
+        /// of a single pass.
         /// </summary>
         public int Measures
         {
@@ -74,7 +75,7 @@ namespace ValviVan
                 int total = 0;
                 foreach (char section in structure)
                     total += sections[section].Measures;
-                return total * Math.Max(1, repeat);
+                return total * (Math.Max(0, repeat) + 1);
             }
         }
 
@@ -312,13 +313,13 @@ namespace ValviVan
         }
 
         /// <summary>
-        /// True as soon as the last phrase has started, not when it has finished, so Song.PlayNext
-        /// moves on to the next section only after the last phrase's replays run out. With no
-        /// phrases this is true even at -1.
+        /// True once the last phrase has started and has no replays left, not when it has
+        /// finished, so Song.PlayNext moves on to the next section only after the last phrase's
+        /// replays run out. With no phrases this is true even at -1.
         /// </summary>
         public bool DonePlaying()
         {
-            return (currentPhrase >= (phrases.Count - 1)); 
+            return (currentPhrase >= (phrases.Count - 1)) && (currentPhrase < 0 || currentPhrase >= phrases.Count || !phrases[currentPhrase].PlayAgain); 
         }
          
 

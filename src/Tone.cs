@@ -24,28 +24,30 @@ namespace ValviVan
         /// <param name="octave">The octave</param>
         public Tone(string name, int octave)
         {
-            // The name is a note letter followed by '#', 'b' or '♭'; "A#" gives note 'A' and shift
-            // 1. Names longer than two characters throw ArgumentException. The letter keeps the
-            // case it was given.
+            // The name is a note letter, alone for a natural note or followed by '#', 'b' or '♭';
+            // "A#" gives note 'A' and shift 1, "C" gives 'C' and 0. Empty names and names longer
+            // than two characters throw ArgumentException. The letter keeps the case it was given.
             char[] in1 = name.ToCharArray();
-            if (in1.Length > 2)
+            if (in1.Length > 2 || in1.Length == 0)
             {
                 throw new ArgumentException("Invalid note name: bad length");
             }
             note = in1[0];
-            switch (in1[1])
-            {
-                case '#':
-                    shift = 1;
-                    break;
-                // Both the flat sign and a lowercase b mean flat.
-                case '♭':
-                case 'b':
-                    shift = -1;
-                    break;
-                default:
-                    throw new ArgumentException("Note modifiers can only be '#' or 'b'");
-            }
+            shift = 0;
+            if (in1.Length == 2)
+                switch (in1[1])
+                {
+                    case '#':
+                        shift = 1;
+                        break;
+                    // Both the flat sign and a lowercase b mean flat.
+                    case '♭':
+                    case 'b':
+                        shift = -1;
+                        break;
+                    default:
+                        throw new ArgumentException("Note modifiers can only be '#' or 'b'");
+                }
             this.octave = octave;
         }
     }

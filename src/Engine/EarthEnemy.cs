@@ -24,8 +24,9 @@ namespace ValviVan.Engine
                     engineReference.ReportFail();
                     mistake = true;
                     // Unlike fire and water, earth splits into four: two children go on its own
-                    // path, on the same beat as the other two.
-                    if (engineReference.AllPathsAllowed)
+                    // path, on the same beat as the other two. A child or a frozen enemy does not
+                    // split.
+                    if (engineReference.AllPathsAllowed && !frozen && !isChild)
                     {
                         managerReference.RemoveEnemy(direction, location.totalBeat);
                         managerReference.PutEnemy(

@@ -23,10 +23,10 @@ namespace ValviVan.Engine
                 case Element.WATER:
                     engineReference.ReportFail();
                     mistake = true;
-                    // With all paths allowed, a wrong element replaces this enemy with three fire
-                    // children on the same beat: two paths clockwise, its own path, two paths
-                    // counter-clockwise.
-                    if (engineReference.AllPathsAllowed)
+                    // With all paths allowed, a wrong element replaces this enemy, unless it is a
+                    // child or frozen, with three fire children on the same beat: two paths
+                    // clockwise, its own path, two paths counter-clockwise.
+                    if (engineReference.AllPathsAllowed && !frozen && !isChild)
                     {
                         managerReference.RemoveEnemy(direction, location.totalBeat);
                         managerReference.PutEnemy(
@@ -44,8 +44,8 @@ namespace ValviVan.Engine
                     }
                     else
                     {
-                        // Without free paths no split happens; the player takes damage and the
-                        // enemy is frozen so it cannot split later.
+                        // Without free paths, or for a child or frozen enemy, no split happens;
+                        // the player takes damage and the enemy is frozen so it cannot split later.
                         engineReference.MissDamage();
                         Freeze();
                         engineReference.Score(-25);

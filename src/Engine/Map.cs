@@ -432,7 +432,7 @@ namespace ValviVan.Engine
                 }
 
                 //If anything changed and the first spot has an enemy, print it again
-                for (int i = oldMap.Length - 1; i > 0; i--)
+                for (int i = oldMap.Length - 1; i >= 0; i--)
                 {
                     var currentQueue = new Queue<Enemy>();
                     //If something was there and we os old spot 0 tells us it was the first beat

@@ -121,7 +121,7 @@ namespace ValviVan.Engine
             {
                 engineReference.ReportFail();
                 mistake = true;
-                if (engineReference.AllPathsAllowed)
+                if (engineReference.AllPathsAllowed && !frozen && !isChild)
                 {
                     managerReference.RemoveEnemy(direction, location.totalBeat);
                     // Casting to int and adding or subtracting 2 gives the two directions a

@@ -24,9 +24,10 @@ namespace ValviVan.Engine
                 case Element.FIRE:
                     engineReference.ReportFail();
                     mistake = true;
-                    // With all paths allowed, a wrong element swaps this enemy for three water
-                    // children on one beat, spread over direction -2, direction and direction +2.
-                    if (engineReference.AllPathsAllowed)
+                    // With all paths allowed, a wrong element swaps this enemy, unless it is a
+                    // child or frozen, for three water children on one beat, spread over
+                    // direction -2, direction and direction +2.
+                    if (engineReference.AllPathsAllowed && !frozen && !isChild)
                     {
                         managerReference.RemoveEnemy(direction, location.totalBeat);
                         managerReference.PutEnemy(

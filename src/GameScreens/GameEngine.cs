@@ -703,14 +703,6 @@ namespace ValviVan.GameScreens
                                 }
                             }
 
-                            // Progress is saved before the mode changes, so the stars stored are
-                            // the Rank at the moment the song ended.
-                            if (currentLevel.HasValue)
-                            {
-                                Profile.LevelComplete(currentLevel.Value, Rank);
-                                Profile.UnlockLevel(currentLevel.Value + 1);
-                            }
-
                             if (!IsInfinite)
                             {
                                 runMode = RunMode.LEVELCOMPLETE;
@@ -720,6 +712,15 @@ namespace ValviVan.GameScreens
                                 int removed = map.RemoveAll();
                                 for (int i = 0; i < removed; i++)
                                     ReportWin();
+
+                                // Progress is saved once those enemies count, so the stars stored
+                                // are the ones shown; a failed level (no star) opens no next one.
+                                if (currentLevel.HasValue)
+                                {
+                                    Profile.LevelComplete(currentLevel.Value, Rank);
+                                    if (Rank > 0)
+                                        Profile.UnlockLevel(currentLevel.Value + 1);
+                                }
                             }
                             else
                             {

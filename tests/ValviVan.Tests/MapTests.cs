@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using ValviVan.Engine;
 using ValviVan.GameScreens;
 using Xunit;
@@ -152,6 +153,12 @@ namespace ValviVan.Tests
                 engine.rhythm.currentSong.PlayNext();
                 Assert.Null(map.CastSpell(Element.FIRE, (int)Direction.E));
                 Assert.Equal(0, engine.currentChain);
+
+                // The stick turns to the neighbouring lane whose enemy is nearest the tree, NW too.
+                engine.rhythm.PutEnemy(EnemyType.FIRE, Direction.NW, 7);
+                InputState stick = new InputState();
+                stick.CurrentGamePadStates[0] = new GamePadState(new Vector2(0, 1), Vector2.Zero, 0, 0, new Buttons[0]);
+                Assert.Equal(Direction.NW, stick.GetDirectionPressed(PlayerIndex.One));
             });
         }
 

@@ -172,6 +172,29 @@ namespace ValviVan.Tests
         }
 
         [Fact]
+        public void OnEightLanesAChildHitWithTheWrongElementDoesNotSplitAgain()
+        {
+            game.Run(() =>
+            {
+                game.Reset();
+                GameEngine e = Play.Level(game, 1);
+                int before = e.map.CountEnemies();
+                // Earth splits onto W, N and E (its two on N make one), fire onto E, S and W.
+                e.rhythm.PutEnemy(EnemyType.EARTH, Direction.N, 4);
+                e.input.Cast(Element.FIRE, Direction.N);
+                e.input.Cast(Element.FIRE, Direction.E);
+                Assert.Equal(before + 3, e.map.CountEnemies());
+                Assert.Equal(EnemyType.EARTH, e.map.GetEnemy(Direction.E, 4));
+
+                e.rhythm.PutEnemy(EnemyType.FIRE, Direction.S, 6);
+                e.input.Cast(Element.EARTH, Direction.S);
+                e.input.Cast(Element.EARTH, Direction.W);
+                Assert.Equal(before + 6, e.map.CountEnemies());
+                Assert.Equal(EnemyType.FIRE, e.map.GetEnemy(Direction.W, 6));
+            });
+        }
+
+        [Fact]
         public void WindRemovesSpeedAndTimeEnemiesFromTheirOwnSpotAndTimeLeavesATriangleFurtherIn()
         {
             game.Run(() =>

@@ -66,6 +66,10 @@ namespace ValviVan.Tests
 
                 song.Reset();
                 Assert.Equal("I-0 A+0", Measures(song, 2));
+
+                // A section's last phrase plays all its times before the next section starts.
+                song = Song("AI", 0, Section('A', 1, 2), Section('I', 1));
+                Assert.Equal("A+0 A+1 A+1 I-0 end", Measures(song, 5));
             });
         }
 
@@ -81,6 +85,11 @@ namespace ValviVan.Tests
                 Assert.False(song.IsDone());
                 Assert.Equal(2, song.Measures);
                 Assert.Equal(TimeSpan.FromSeconds(4), song.Length);
+
+                // A repeat of 1 plays, and counts, two passes.
+                song = Song("IA", 1, Section('I', 1), Section('A', 1));
+                Assert.Equal(4, song.Measures);
+                Assert.Equal(TimeSpan.FromSeconds(8), song.Length);
             });
         }
 
@@ -110,6 +119,11 @@ namespace ValviVan.Tests
                 Song storm = Global.gameProperties.content.Load<Song>("Song/Storm/Storm");
                 int[] scale = (int[])typeof(Song).GetField("notes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storm);
                 Assert.Equal(new[] { 2, 4, 6, 7, 9, 11, 1 }, scale);
+
+                // A tone's name is a letter, alone or with its sharp or flat.
+                Assert.Equal(0, new Tone("C", 4).shift);
+                Assert.Equal(-1, new Tone("Bb", 4).shift);
+                Assert.Throws<ArgumentException>(() => new Tone("", 4));
             });
         }
     }

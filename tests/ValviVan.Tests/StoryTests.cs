@@ -43,10 +43,18 @@ namespace ValviVan.Tests
                     Assert.Equal(0, e.currentLevel);
                     e.rhythm.PutEnemy(EnemyType.FIRE, Direction.N, 4);
                     e.input.Cast(Element.FIRE, Direction.N);
+                    // A miss after the intro leaves no star until the two enemies left at the
+                    // end count as kills: 3 kills and a miss make two stars, shown and kept.
+                    e.rhythm.currentSong.PlayNext();
+                    e.rhythm.currentSong.PlayNext();
+                    e.input.Cast(Element.FIRE, Direction.E);
+                    Assert.Equal(0, e.Rank);
+                    e.rhythm.PutEnemy(EnemyType.FIRE, Direction.S, 2);
+                    e.rhythm.PutEnemy(EnemyType.FIRE, Direction.W, 2);
                     Play.EndSong(game, e);
                     Assert.Equal(GameEngine.RunMode.LEVELCOMPLETE, e.runMode);
-                    Assert.Equal(3, e.Rank);
-                    Assert.Equal(new[] { 3, 0, 0 }, Profile.rank);
+                    Assert.Equal(2, e.Rank);
+                    Assert.Equal(new[] { 2, 0, 0 }, Profile.rank);
                     Assert.Equal(new[] { true, true, false }, Profile.unlocked);
 
                     StoryMenu.PlayLevel(StoryMenu.LevelCount - 1);
