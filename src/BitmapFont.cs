@@ -433,8 +433,8 @@ namespace ValviVan
             // Slot 33 ('A') with 32 pixel cells gives column 3, row 3, i.e. (96, 96, 32, 32).
             return new Rectangle(
                         ((ConvertToIndex(character)
-                        % 10) * (int)gridSize.X),
-                        ((int)Math.Floor((double)ConvertToIndex(character) / 10F)) * (int)gridSize.Y,
+                        % tilesAcross) * (int)gridSize.X),
+                        ((int)Math.Floor((double)ConvertToIndex(character) / tilesAcross)) * (int)gridSize.Y,
                         (int)gridSize.X,
                         (int)gridSize.Y);
         }

@@ -1,4 +1,5 @@
 using System;
+using ValviVan.Engine;
 
 namespace ValviVan
 {
@@ -16,9 +17,9 @@ namespace ValviVan
         public static bool playBackground = true;
 
         public static bool togglePaths = true;
-        public static bool[] togglePathStates = new bool[8];
-        public static bool[] toggleEnemyStates = new bool[7];
-        public static bool[] toggleSpellStates = new bool[4];
+        public static bool[] togglePathStates = new bool[Global.pathCount];
+        public static bool[] toggleEnemyStates = new bool[Global.enemyCount];
+        public static bool[] toggleSpellStates = new bool[Global.spellCount];
 
         //For story mode
         public static string playSong = "";
@@ -47,10 +48,10 @@ namespace ValviVan
                 toggleSpellStates[i] = true;
             }
 
-            toggleEnemyStates[4] = false; //default BionicSpider to off
-            toggleEnemyStates[5] = false; //default Bacteria to off
+            toggleEnemyStates[(int)EnemyType.BEATCHANGE] = false; //default BionicSpider to off
+            toggleEnemyStates[(int)EnemyType.TIMECHANGE] = false; //default Bacteria to off
 
-            toggleSpellStates[3] = false; //default Retreat to off
+            toggleSpellStates[(int)Element.WIND] = false; //default Retreat to off
 
         }
 

@@ -640,7 +640,7 @@ namespace ValviVan
 			finalangle = (float)Math.Acos(stick.Y);
 			if (stick.X < 0)
 			{
-				finalangle = (float)(3.1415926535897932384626433832795 - finalangle + 3.1415926535897932384626433832795);
+				finalangle = (float)(Math.PI - finalangle + Math.PI);
 			}
 			return finalangle;
 		}

@@ -512,7 +512,7 @@ namespace ValviVan
         {
             // The previous instance is replaced, not stopped. Reset stops the instance before the
             // next Play.
-            instance = MusicManager.PlaySound(track, .68f);
+            instance = MusicManager.PlaySound(track, Config.backgroundVolume);
         }
 
 

@@ -107,15 +107,15 @@ namespace ValviVan.Engine
         public EnemyManager(GameEngine engine)
         {
             engineReference = engine;
-            enemyGraphicsFiles = new String[7];
+            enemyGraphicsFiles = new String[Global.enemyCount];
             enemyGraphicsFiles[(int)EnemyType.FIRE] = "Engine/Enemy/enemy_fire_frames";
             enemyGraphicsFiles[(int)EnemyType.EARTH] = "Engine/Enemy/enemy_earth_frames";
             enemyGraphicsFiles[(int)EnemyType.WATER] = "Engine/Enemy/enemy_water_frames";
             enemyGraphicsFiles[(int)EnemyType.TRIANGLE] = "Engine/Enemy/enemy_triangle_frames";
             enemyGraphicsFiles[(int)EnemyType.BEATCHANGE] = "Engine/Enemy/enemy_speed_frames";
             enemyGraphicsFiles[(int)EnemyType.TIMECHANGE] = "Engine/Enemy/enemy_time_frames";
-            // Index 6 is TIMETRIANGLE, which only TimeChangeEnemy puts on the map.
-            enemyGraphicsFiles[6] = "Engine/Enemy/enemy_time_triangle_frames";
+            // Only TimeChangeEnemy puts a TIMETRIANGLE on the map.
+            enemyGraphicsFiles[(int)EnemyType.TIMETRIANGLE] = "Engine/Enemy/enemy_time_triangle_frames";
 
             //X BOX
             colorblindFilesXBox = new String[enemyGraphicsFiles.Length];
@@ -217,7 +217,7 @@ namespace ValviVan.Engine
                     // must be true in enemiesAllowed or this never ends.
                     do
                     {
-                        type = (EnemyType)Global.gameProperties.random.Next(7 - NOSPAWNCOUNT);
+                        type = (EnemyType)Global.gameProperties.random.Next(Global.enemyCount - NOSPAWNCOUNT);
                     } while (!engineReference.enemiesAllowed[(int)type]);
 
                     int pick;

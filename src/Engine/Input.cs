@@ -77,7 +77,7 @@ namespace ValviVan.Engine {
         {
             engineReference = engine;
             acQueue = new List<AncientCallAction>();
-            spellTargetFilenames = new string[4];
+            spellTargetFilenames = new string[Global.spellCount];
 
             // Each path is stored at the index of its Element value, so spellTargets can be
             // indexed by element. The array holds four entries, one per element.

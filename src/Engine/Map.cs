@@ -29,7 +29,7 @@ namespace ValviVan.Engine
         public int PathLength { get { return map[0].Length; } }
         public int PathCount { get { return map.Length; } }
 
-        public int PATHCOUNT = 8;
+        public int PATHCOUNT = Global.pathCount;
 
         //maps one note in the queue to one spot in the visualization
         MapSpot[][] map;
@@ -117,17 +117,17 @@ namespace ValviVan.Engine
             beat_one_generic = content.Load<Texture2D>("Engine/Map/beat_one_neutral");
             beat_plus_generic = content.Load<Texture2D>("Engine/Map/beat_plus_neutral");
 
-            beat_one_spell = new Texture2D[4];
-            beat_one_spell[0] = content.Load<Texture2D>("Engine/Map/beat_one_plant");
-            beat_one_spell[1] = content.Load<Texture2D>("Engine/Map/beat_one_fire");
-            beat_one_spell[2] = content.Load<Texture2D>("Engine/Map/beat_one_blue");
-	    beat_one_spell[3] = content.Load<Texture2D>("Engine/Map/beat_one_neutral");
+            beat_one_spell = new Texture2D[Global.spellCount];
+            beat_one_spell[(int)Element.EARTH] = content.Load<Texture2D>("Engine/Map/beat_one_plant");
+            beat_one_spell[(int)Element.FIRE] = content.Load<Texture2D>("Engine/Map/beat_one_fire");
+            beat_one_spell[(int)Element.WATER] = content.Load<Texture2D>("Engine/Map/beat_one_blue");
+	    beat_one_spell[(int)Element.WIND] = content.Load<Texture2D>("Engine/Map/beat_one_neutral");
 
-            beat_plus_spell = new Texture2D[4];
-            beat_plus_spell[0] = content.Load<Texture2D>("Engine/Map/beat_plus_plant");
-            beat_plus_spell[1] = content.Load<Texture2D>("Engine/Map/beat_plus_fire");
-            beat_plus_spell[2] = content.Load<Texture2D>("Engine/Map/beat_plus_water");
-	    beat_plus_spell[3] = content.Load<Texture2D>("Engine/Map/beat_plus_neutral");
+            beat_plus_spell = new Texture2D[Global.spellCount];
+            beat_plus_spell[(int)Element.EARTH] = content.Load<Texture2D>("Engine/Map/beat_plus_plant");
+            beat_plus_spell[(int)Element.FIRE] = content.Load<Texture2D>("Engine/Map/beat_plus_fire");
+            beat_plus_spell[(int)Element.WATER] = content.Load<Texture2D>("Engine/Map/beat_plus_water");
+	    beat_plus_spell[(int)Element.WIND] = content.Load<Texture2D>("Engine/Map/beat_plus_neutral");
 
             // Load the displays
             healthDisplayMiddleSheet = Global.gameProperties.content.Load<SpriteSheet>("Engine/Ui/Healthdisplay/healthdisplaymiddle_frames");
@@ -239,7 +239,7 @@ namespace ValviVan.Engine
         {
             // Health runs out of 1000; e.g. 500 health with 10 wilt frames picks frame 4, and zero
             // health is held at frame 0.
-            healthDisplayMiddle.SetFrame("wilt", (int)Math.Max(0, (Math.Ceiling(healthDisplayMiddleSheet.FrameCount("wilt") * (engineReference.tikiHealth / 1000.0)) - 1)));
+            healthDisplayMiddle.SetFrame("wilt", (int)Math.Max(0, (Math.Ceiling(healthDisplayMiddleSheet.FrameCount("wilt") * (engineReference.tikiHealth / (double)GameEngine.TIKIHEALTHMAX)) - 1)));
         }
 
         /**
@@ -454,15 +454,15 @@ namespace ValviVan.Engine
             int mapIndex = -1;
             // Each group of 8 paths holds one direction per dir, so with 16 paths both dir and
             // dir+8 are searched; the path searched first wins.
-            for (int j = 0; j < Math.Ceiling((float)PATHCOUNT / 8); j++)
+            for (int j = 0; j < Math.Ceiling((float)PATHCOUNT / Global.pathCount); j++)
             {
                 // Searching from the end finds the enemy closest to the center first.
-                for (int i = map[dir + j * 8].Length - 1; i >= 0; i--)
+                for (int i = map[dir + j * Global.pathCount].Length - 1; i >= 0; i--)
                 {
-                    if (map[dir + j * 8][i].HasEnemy)
+                    if (map[dir + j * Global.pathCount][i].HasEnemy)
                     {
                         mapIndex = i;
-                        dir += j * 8;
+                        dir += j * Global.pathCount;
                         //break out of nested for loop.  Seems way easier than introducing a flag.
                         goto breakout;
                     }
@@ -542,7 +542,7 @@ namespace ValviVan.Engine
                 // enemies) play no phrase.
                 Element? element = Methods.EnemyToElement(map[(int)path][beat].enemy);
                 if (element != null)
-                    engineReference.rhythm.SetPhraseLength(Math.Min(4, (int)Math.Ceiling((float)engineReference.currentChain / 3) - 1),
+                    engineReference.rhythm.SetPhraseLength(Math.Min(MAXCHAIN, (int)Math.Ceiling((float)engineReference.currentChain / 3) - 1),
                         GetBeatSpot((int)path, beat) + new Vector2(0, -20), element.Value);
 
                 // RemoveEnemy only marks the enemy; Update removes it later through

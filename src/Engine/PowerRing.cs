@@ -41,7 +41,7 @@ namespace ValviVan.Engine
 		{
 			// Two separate Score calls, 5 and then 250.
 			engineReference.Score(5);
-            engineReference.Score(250);
+            engineReference.Score(PowerRingManager.POINTBONUS);
 		}
 	}
 	class MultiplierRing : PowerRing 
@@ -55,7 +55,7 @@ namespace ValviVan.Engine
 		{
 			engineReference.Score(5);
             // Multiplier of 2 for 15000 ms, that is 15 seconds.
-            engineReference.Multiplier(2.0f, new TimeSpan(0, 0, 0, 0, 15000));
+            engineReference.Multiplier(PowerRingManager.MULTIPLIER, new TimeSpan(0, 0, 0, 0, PowerRingManager.MULTIPLIER_PERSISTENCE));
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace ValviVan.Engine
 
             // Indexed by the ring kind's int value, so the size must cover every kind, and
             // GetGraphic relies on the same indexing.
-            this.powerRingGrahicsFiles = new string[10];
+            this.powerRingGrahicsFiles = new string[Global.powerRingCount];
             this.powerRingGrahicsFiles[(int)PowerRingType.ANCIENTCALL] = "Engine/PowerRing/ring_ancientcall";
             this.powerRingGrahicsFiles[(int)PowerRingType.CLEANSE] = "Engine/PowerRing/ring_cleanse";
             this.powerRingGrahicsFiles[(int)PowerRingType.MULTIPLIER] = "Engine/PowerRing/ring_multiplier";
@@ -64,7 +64,7 @@ namespace ValviVan.Engine
                 if (noteValue == signature.noteValue && Global.gameProperties.random.Next(8) == 0)
                 {
                     // Assumes the ring kinds are numbered 0 to 9.
-                    PowerRingType tempType = (PowerRingType)Global.gameProperties.random.Next(10);
+                    PowerRingType tempType = (PowerRingType)Global.gameProperties.random.Next(Global.powerRingCount);
                     // Picks a beat at the start of a whole measure after the first, never at the
                     // path's first or last beat. Example: PathLength 34 and 4 beats give Next(8),
                     // so 0..7, and beat 5, 9, ... 33. If PathLength - 2 is below beats, Next(0)

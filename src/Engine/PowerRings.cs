@@ -30,9 +30,8 @@ namespace ValviVan.Engine
         public override void Activate()
         {
             engineReference.Score(5);
-            // Applies a tempo change of -10 for 10 seconds, since TimeSpan(0, 0, 0, 0, 10000) is
-            // 10,000 milliseconds.
-            engineReference.ModTempo(-10, new TimeSpan(0, 0, 0, 0, 10000));
+            // Applies a tempo change of -10 for 10 seconds (10,000 milliseconds).
+            engineReference.ModTempo(PowerRingManager.TEMPOMOD, new TimeSpan(0, 0, 0, 0, PowerRingManager.TEMPOMOD_PERSISTENCE));
         }
     }
 
@@ -117,7 +116,7 @@ namespace ValviVan.Engine
             //Mimics the score feedback that catching a ring gives the user.
             engineReference.Score(-5);
             //Takes away from the user's score.
-            engineReference.Score(-250);
+            engineReference.Score(PowerRingManager.POINTSUBTRACT);
         }
     }
 

@@ -206,8 +206,8 @@ namespace ValviVan.Engine
             debug_step = Global.gameProperties.content.Load<SoundEffect>("Engine/Rhythm/step");
             //Visual beat
             beatRing = Global.gameProperties.content.Load<SpriteSheet>("Engine/Rhythm/metronome_frames");
-            quarternotes = new Texture2D[4];
-            eighthnotes = new Texture2D[4];
+            quarternotes = new Texture2D[Global.spellCount];
+            eighthnotes = new Texture2D[Global.spellCount];
             quarternotes[(int)Element.EARTH] = Global.gameProperties.content.Load<Texture2D>("Engine/Spell/quarterplantnote");
             quarternotes[(int)Element.FIRE] = Global.gameProperties.content.Load<Texture2D>("Engine/Spell/quarterfirenote");
             quarternotes[(int)Element.WATER] = Global.gameProperties.content.Load<Texture2D>("Engine/Spell/quarterwaternote");

@@ -169,7 +169,7 @@ namespace ValviVan.Engine
             {
                 // Maps health 0..1000 to a "wilt" frame. For example, with 10 frames and health
                 // 450, ceil(4.5) - 1 = 4. Health 0 clamps to frame 0.
-                healthDisplay.SetFrame("wilt", (int)Math.Max(0, Math.Ceiling(healthDisplaySheet.FrameCount("wilt") * (engineReference.tikiHealth / 1000.0)) - 1));
+                healthDisplay.SetFrame("wilt", (int)Math.Max(0, Math.Ceiling(healthDisplaySheet.FrameCount("wilt") * (engineReference.tikiHealth / (double)GameEngine.TIKIHEALTHMAX)) - 1));
                 engineReference.map.UpdateHealth();
             }
         }
@@ -194,14 +194,14 @@ namespace ValviVan.Engine
                 batch.Draw(healthbar_bg, healthbarPosition - new Vector2(Global.gameProperties.TitleSafeRight, Global.gameProperties.TitleSafeBottom), Color.White);
 
                 // The colour fades from green at full health (1000) to red at zero.
-                Color c = new Color(1 - (engineReference.tikiHealth / 1000.0f),
-                                                     engineReference.tikiHealth / 1000.0f, 0);
+                Color c = new Color(1 - (engineReference.tikiHealth / (float)GameEngine.TIKIHEALTHMAX),
+                                                     engineReference.tikiHealth / (float)GameEngine.TIKIHEALTHMAX, 0);
                 int h;
                 Rectangle dest;
                 Rectangle src;
 
                 // The filled height scales with health. At 500 on a bar 200 pixels high, h is 100.
-                h = (int)(healthbar_bar.Height * engineReference.tikiHealth / 1000.0);
+                h = (int)(healthbar_bar.Height * engineReference.tikiHealth / (double)GameEngine.TIKIHEALTHMAX);
 
                 // Keeps the fill no taller than the border and pinned to the bottom, so the bar
                 // empties from the top down.

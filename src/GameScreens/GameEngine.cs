@@ -160,9 +160,9 @@ namespace ValviVan.GameScreens
 
             runMode = RunMode.PLAY;
 
-            pathsAllowed = new bool[8];
-            enemiesAllowed = new bool[7];
-            spellsAllowed = new bool[4];
+            pathsAllowed = new bool[Global.pathCount];
+            enemiesAllowed = new bool[Global.enemyCount];
+            spellsAllowed = new bool[Global.spellCount];
 
             for (int i = 0; i < pathsAllowed.Length; i++)
             {
@@ -229,9 +229,9 @@ namespace ValviVan.GameScreens
 
                 hits += times;
 
-                // Each enemy hit costs 50 health, twice MISSDAMAGE; at TIKIHEALTHSTART of 1000
-                // that is 20 hits, or 40 misses, before health runs out.
-                Damage(50 * times);
+                // Each enemy hit costs ENEMYDAMAGE (50) health, twice MISSDAMAGE; at TIKIHEALTHSTART
+                // of 1000 that is 20 hits, or 40 misses, before health runs out.
+                Damage(EnemyManager.ENEMYDAMAGE * times);
             }
         }
 
@@ -906,7 +906,7 @@ namespace ValviVan.GameScreens
         {
             // A fresh array starts with every path off; "all" turns all of them on, and names that
             // cannot be parsed are skipped. Enemies on paths that end up off are removed.
-            pathsAllowed = new bool[8];
+            pathsAllowed = new bool[Global.pathCount];
 
             for (int j = 0; j < paths.Length; j++)
             {
@@ -963,17 +963,17 @@ namespace ValviVan.GameScreens
         {
             this.minenemies = minenemies;
             this.maxenemies = maxenemies;
-            enemiesAllowed = new bool[7];
+            enemiesAllowed = new bool[Global.enemyCount];
             for (int j = 0; j < enemies.Length; j++)
             {
                 if (enemies[j].ToLower() == "all")
                 {
                     for (int i = 0; i < enemiesAllowed.Length; i++)
                     {
-                        // "all" turns on every enemy type except indices 4 and 5, and stops
-                        // reading, so names after it are ignored; those two can only be enabled by
-                        // naming them.
-                        if (i != 4 && i != 5)
+                        // "all" turns on every enemy type except BEATCHANGE and TIMECHANGE, and
+                        // stops reading, so names after it are ignored; those two can only be
+                        // enabled by naming them.
+                        if (i != (int)EnemyType.BEATCHANGE && i != (int)EnemyType.TIMECHANGE)
                         {
                             enemiesAllowed[i] = true;
                         }
@@ -1005,15 +1005,15 @@ namespace ValviVan.GameScreens
 
         public void SetSpells(String[] spells)
         {
-            spellsAllowed = new bool[4];
+            spellsAllowed = new bool[Global.spellCount];
             for (int j = 0; j < spells.Length; j++)
             {
                 if (spells[j].ToLower() == "all")
                 {
                     for (int i = 0; i < spellsAllowed.Length; i++)
                     {
-                        // "all" leaves index 3 off; it can only be enabled by naming it.
-                        if (i != 3)
+                        // "all" leaves WIND off; it can only be enabled by naming it.
+                        if (i != (int)Element.WIND)
                         {
                             spellsAllowed[i] = true;
                         }
