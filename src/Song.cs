@@ -84,7 +84,7 @@ namespace ValviVan
         /// milliseconds. For example, 2000 ms per measure over 40 measures gives 80 s. The int cast
         /// caps this at about 24.8 days.
         /// </summary>
-        public TimeSpan Length { get { return new TimeSpan(0, 0, 0, 0, (int)((MeasureDuration.TotalMilliseconds) * Measures)); } }
+        public TimeSpan Length { get { return new TimeSpan(0, 0, 0, 0, (int)(MeasureDuration.TotalMilliseconds * Measures)); } }
 
         public Key key
         {
@@ -139,21 +139,21 @@ namespace ValviVan
         public void Pause()
         {
             if (SongIsOver) return;
-            (sections[structure[currentSection]]).Pause();
+            sections[structure[currentSection]].Pause();
         }
 
 
         public void Stop()
         {
             if (SongIsOver) return;
-            (sections[structure[currentSection]]).Stop();
+            sections[structure[currentSection]].Stop();
         }
 
 
         public void Resume()
         {
             if (SongIsOver) return;
-            (sections[structure[currentSection]]).Resume();
+            sections[structure[currentSection]].Resume();
         }
 
 
@@ -169,7 +169,7 @@ namespace ValviVan
         {
             if (SongIsOver) return 'I';
 
-            return (sections[structure[currentSection]]).name;
+            return sections[structure[currentSection]].name;
         }
 
         /// <summary>
@@ -185,9 +185,9 @@ namespace ValviVan
             // the next line then throws.
             this.sections.TryGetValue(structure[currentSection], out curSection);
 
-            if ((curSection).DonePlaying())
+            if (curSection.DonePlaying())
             {
-                (curSection).Reset();
+                curSection.Reset();
                 this.currentSection++;
                 if (this.currentSection > (this.structure.Length - 1))
                 {
@@ -208,7 +208,7 @@ namespace ValviVan
                 this.sections.TryGetValue(structure[currentSection], out curSection);
             }
 
-            (curSection).PlayNext();
+            curSection.PlayNext();
         }
 
 
@@ -237,13 +237,13 @@ namespace ValviVan
         public void EnemyNote(int note)
         {
             if (SongIsOver) return; 
-            (sections[structure[currentSection]]).EnemyNote(note, notes);
+            sections[structure[currentSection]].EnemyNote(note, notes);
         }
 
         public void EnemyNote()
         {
             if (SongIsOver) return; 
-            (sections[structure[currentSection]]).EnemyNote(notes);
+            sections[structure[currentSection]].EnemyNote(notes);
         }
 
         public void AddSection(Section section)
@@ -262,7 +262,7 @@ namespace ValviVan
         public int currentPhrase;
 
         public TimeSpan MeasureDuration { get { return phrases[0].MeasureDuration; } }
-        public int Measures { get { return (phrases.Count); } }
+        public int Measures { get { return phrases.Count; } }
 
         public Section()
         {
@@ -273,19 +273,19 @@ namespace ValviVan
         public void Pause()
         {
             if (currentPhrase >= 0)
-                (phrases[currentPhrase]).Pause();
+                phrases[currentPhrase].Pause();
         }
 
         public void Stop()
         {
             if (currentPhrase >= 0)
-                (phrases[currentPhrase]).Stop();
+                phrases[currentPhrase].Stop();
         }
 
         public void Resume()
         {
             if (currentPhrase >= 0)
-                (phrases[currentPhrase]).Resume();
+                phrases[currentPhrase].Resume();
         }
 
 
@@ -307,7 +307,7 @@ namespace ValviVan
 
             if (currentPhrase < phrases.Count)
             {
-                (phrases[currentPhrase]).Play();
+                phrases[currentPhrase].Play();
             }
             
         }
@@ -350,13 +350,13 @@ namespace ValviVan
         public void EnemyNote(int note, int[] notes)
         {
             if(currentPhrase >= 0 && currentPhrase < phrases.Count)
-                (phrases[currentPhrase]).EnemyNote(note, notes);
+                phrases[currentPhrase].EnemyNote(note, notes);
         }
 
         public void EnemyNote(int[] notes)
         {
             if (currentPhrase >= 0 && currentPhrase < phrases.Count)
-                (phrases[currentPhrase]).EnemyNote(notes);
+                phrases[currentPhrase].EnemyNote(notes);
         }
 
     }
@@ -378,7 +378,7 @@ namespace ValviVan
 
         public Phrase()
         {
-            parts = new Dictionary<String, ValviVan.Part>();
+            parts = new Dictionary<String, Part>();
         }
 
         public void Pause()
@@ -451,13 +451,13 @@ namespace ValviVan
         public void EnemyNote(int note, int[] notes)
         {
             if(enemyPart != null)
-                (enemyPart).PlayNote(note, notes);
+                enemyPart.PlayNote(note, notes);
         }
 
         public void EnemyNote(int[] notes)
         {
             if(enemyPart != null)
-                (enemyPart).PlayNote(notes);
+                enemyPart.PlayNote(notes);
         }
     }
 

@@ -203,7 +203,7 @@ namespace ValviVan.Engine
                                 }
 
                                 double direction_step = 2 * Math.PI / PATHCOUNT;
-                                double beat_offset = (double)(p * direction_step - Math.PI / 2.0);
+                                double beat_offset = p * direction_step - Math.PI / 2.0;
                                 float framesoffset = (float)(-enemyStep * path_space[p]);
                                 
                                 if(!spot.enemy.frozen)
@@ -390,7 +390,6 @@ namespace ValviVan.Engine
                     for (int i = 0; i < map[p].Length; i++)
                     {
                         MapSpot spot = map[p][i];
-                        int noteNumber = spot.note.beat;
                         Vector2 pos = GetBeatSpot(p, i);
 
                         // Draw enemy if there is one
@@ -434,7 +433,6 @@ namespace ValviVan.Engine
                 //If anything changed and the first spot has an enemy, print it again
                 for (int i = oldMap.Length - 1; i >= 0; i--)
                 {
-                    var currentQueue = new Queue<Enemy>();
                     //If something was there and we os old spot 0 tells us it was the first beat
                     //That means there was an enemy we need to spawn on beat 0 of the new map
                     if (oldMap[i].HasEnemy && i == 0)
@@ -863,7 +861,7 @@ namespace ValviVan.Engine
    
             // Path 0 points straight up (angle -pi/2) and later paths turn clockwise on screen;
             // with 8 paths each step is 45 degrees.
-            double pathOffset = (double)(path * pathStep - Math.PI / 2.0);
+            double pathOffset = path * pathStep - Math.PI / 2.0;
             // Index 0 sits farthest out and the last index sits at VIS_CENTERGAP, so enemies move
             // toward the center as their index rises.
             int beatRadius = (map[path].Length - beat) * path_space[path] + VIS_CENTERGAP;

@@ -297,7 +297,7 @@ namespace ValviVan.Engine
                 int measurePosSmall = (measurePosition - 1) % SMALLESTNOTE + 1;                             //32nd note in measure
 
                 //Find biggest note type
-                int note = (int)(SMALLESTNOTE);
+                int note = SMALLESTNOTE;
                 // Halving while even finds the largest note on this tick. Example: position 8
                 // gives note 4, a quarter; position 32 gives note 1.
                 while (measurePosSmall % 2 == 0)

@@ -241,8 +241,6 @@ namespace ValviVan.GameScreens
             // there leave health and Rank untouched.
             if (rhythm.currentSong.CurrentSection() != 'I')
             {
-                int THEDAMAGE = MISSDAMAGE;
-
                 Random rand = Global.gameProperties.random;
                 int D = rand.Next(3);
                 if (D == 0)
@@ -254,7 +252,7 @@ namespace ValviVan.GameScreens
 
                 flubs++;
 
-                Damage(THEDAMAGE);
+                Damage(MISSDAMAGE);
             }
         }
 
@@ -822,9 +820,7 @@ namespace ValviVan.GameScreens
                     Global.gameProperties.gameFont.DrawString(batch, "TIME: " + BitmapFont.FormatTime(infiniteTime.ToString()), new Vector2(Global.gameProperties.virtualWidth / 2, 410), 1f, BitmapFont.Justification.CENTER, Color.White);
                     Global.gameProperties.gameFont.DrawString(batch, "SCORE: " + HighscoreEntry.Score(infiniteTime, notes), new Vector2(Global.gameProperties.virtualWidth / 2, 500), 1.2f, BitmapFont.Justification.CENTER, Color.White);
 
-                    string text = "";
-                    text = "PRESS A TO CONTINUE";
-                    Global.gameProperties.gameFont.DrawString(batch, text, new Vector2(Global.gameProperties.virtualWidth / 2, 700), 1, BitmapFont.Justification.CENTER, Color.White);
+                    Global.gameProperties.gameFont.DrawString(batch, "PRESS A TO CONTINUE", new Vector2(Global.gameProperties.virtualWidth / 2, 700), 1, BitmapFont.Justification.CENTER, Color.White);
                 }
                 if (runMode == RunMode.HIGHSCORES)
                 {

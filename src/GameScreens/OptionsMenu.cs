@@ -174,8 +174,8 @@ namespace ValviVan.GameScreens
             values[HEALTHBAR] = new SlotText(Global.gameProperties.gameFont, " ", " ", new TimeSpan(0, 0, 0, 0, 120), new TimeSpan(0, 0, 0, 0, 40));
 
             resolutions = new List<DisplayMode>();
-            for (IEnumerator<DisplayMode> resolutionsEnum = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes.GetEnumerator(); resolutionsEnum.MoveNext(); )
-                resolutions.Add(resolutionsEnum.Current);
+            foreach (DisplayMode mode in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
+                resolutions.Add(mode);
                 
 
             // Resolution and full screen are hidden and cannot be selected, but their fields are
@@ -379,7 +379,7 @@ namespace ValviVan.GameScreens
                 }
 
             string s = '_' + " CHANGE " + '`' + " BACK";
-            Global.gameProperties.gameFont.DrawString(batch, s, new Vector2((float)(Global.gameProperties.virtualWidth - 90), (float)(Global.gameProperties.virtualHeight - 30 - Global.gameProperties.gameFont.Height)), .8f, BitmapFont.Justification.RIGHT, Color.White);
+            Global.gameProperties.gameFont.DrawString(batch, s, new Vector2(Global.gameProperties.virtualWidth - 90, Global.gameProperties.virtualHeight - 30 - Global.gameProperties.gameFont.Height), .8f, BitmapFont.Justification.RIGHT, Color.White);
         }
     }
 }

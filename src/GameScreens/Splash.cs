@@ -58,8 +58,6 @@ internal class Splash : GameScreen
 
         ticker += gameTime.ElapsedGameTime;
 
-        bool forceload = StoryMenu.forceload;
-
         if (ticker >= soundPlay && !soundPlayed)
         {
             MusicManager.PlaySound(sound);

@@ -37,8 +37,7 @@ namespace ValviVan.GameScreens
 		public TitleScreen()
 		{
 			if (!fromMenu) TransitionOnTime = new TimeSpan(0,0,0,1,500);
-			String text = "PRESS START";
-			pressStart = new BounceText(Global.gameProperties.gameFont, text, new TimeSpan(0,0,0,0,120), new TimeSpan(0,0,0,0,50));
+			pressStart = new BounceText(Global.gameProperties.gameFont, "PRESS START", new TimeSpan(0,0,0,0,120), new TimeSpan(0,0,0,0,50));
 
 			bounceWaitTime = new TimeSpan(0,0,3);
 			nextBounce = bounceWaitTime;
