@@ -28,7 +28,7 @@ namespace ValviVan
         public static bool fullscreen = false;
         public static bool godMode = false;
         public static bool isDevHost = false;
-        public static bool UMADBRO = false;
+        public static bool insufficientPrivileges = false;
         public static bool forcequit = false;
         public static bool konami = false;
         public static bool storageDeviceSet = false;

@@ -90,12 +90,12 @@ namespace ValviVan
         {
             if (Gamer.SignedInGamers[Global.controllingPlayer] != null)
             {
-                TopScoreEntry bob = new TopScoreEntry(
+                TopScoreEntry entry = new TopScoreEntry(
                     Gamer.SignedInGamers[Global.controllingPlayer].Gamertag,
                     kills
                 );
 
-                topScores.addEntry(0, bob, Game1.syncManager);
+                topScores.addEntry(0, entry, Game1.syncManager);
             }
 
             // Walks the table from the top and inserts at the first entry the new score beats, so
@@ -106,15 +106,15 @@ namespace ValviVan
                 {
                     // Starts with the placeholder initials "AAA" that the player then edits one
                     // letter at a time.
-                    HighscoreEntry tempUnitChicken = new HighscoreEntry("AAA", time, kills);
+                    HighscoreEntry carried = new HighscoreEntry("AAA", time, kills);
 
                     // Shifts each entry down one slot, carrying the displaced one forward, so the
                     // last entry drops off the end and the length stays the same.
                     for (int b = a; b < highscores.Length; ++b)
                     {
-                        HighscoreEntry Dynastersucks = highscores[b];
-                        highscores[b] = tempUnitChicken;
-                        tempUnitChicken = Dynastersucks;
+                        HighscoreEntry displaced = highscores[b];
+                        highscores[b] = carried;
+                        carried = displaced;
                     }
 
                     return a;
@@ -170,7 +170,7 @@ namespace ValviVan
         {
             //Don't open a new one if i've already got one open
             if (storageContainer != null || Global.storageDevice == null || (Global.storageDevice != null && !Global.storageDevice.IsConnected)) return;
-            Global.UMADBRO = false;
+            Global.insufficientPrivileges = false;
             try {
                 //Open a storage container
                 if (Global.storageDevice.IsConnected)
@@ -209,11 +209,11 @@ namespace ValviVan
                 else
                     storageContainer = null;
             }
-            catch (GamerPrivilegeException bla)
+            catch (GamerPrivilegeException e)
             {
                 // Flags that the gamer lacked storage privileges, then busy-waits until the Guide
                 // closes.
-                Global.UMADBRO = true;
+                Global.insufficientPrivileges = true;
                 while (Guide.IsVisible) ;
             }
         }
@@ -416,12 +416,12 @@ namespace ValviVan
         public static string[] GetProfiles(StorageContainer container)
         {
             if (container == null) return new string[0];
-            string[] strg = container.GetFileNames("*.esv");
+            string[] names = container.GetFileNames("*.esv");
 
-			for (int a = 0; a < strg.Length; a++)
-				strg[a] = System.IO.Path.GetFileNameWithoutExtension(strg[a]);
+			for (int a = 0; a < names.Length; a++)
+				names[a] = System.IO.Path.GetFileNameWithoutExtension(names[a]);
 
-			return strg;
+			return names;
         }
 
         public static void Save(StorageContainer container)

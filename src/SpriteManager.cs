@@ -46,7 +46,7 @@ namespace ValviVan
 
     class Sprite
     {
-        private SpriteSheet type;
+        private SpriteSheet sheet;
 
         public Vector2 position;
         private int frame;
@@ -55,10 +55,10 @@ namespace ValviVan
         private TimeSpan? animationLength;
         public void SetSpriteSheet(SpriteSheet sheet)
         {
-            type = sheet;
+            this.sheet = sheet;
         }
-        public int Width { get { return type.Width; } }
-        public int Height { get { return type.Height; } }
+        public int Width { get { return sheet.Width; } }
+        public int Height { get { return sheet.Height; } }
         public bool isPlaying
         {
             get;
@@ -74,20 +74,20 @@ namespace ValviVan
             get;
             private set;
         }
-        public Sprite(SpriteSheet type)
+        public Sprite(SpriteSheet sheet)
         {
-            this.type = type;
+            this.sheet = sheet;
             // Starts at frame 0 of the first key in dictionary order, so the sheet needs at least
             // one animation.
-            SetFrame(type.animations.Keys.ElementAt(0), 0);
+            SetFrame(sheet.animations.Keys.ElementAt(0), 0);
             Stop();
             Global.gameProperties.spriteManager.AddSprite(this);
         }
-        public Sprite(SpriteSheet type, Vector2 position)
+        public Sprite(SpriteSheet sheet, Vector2 position)
         {
-            this.type = type;
+            this.sheet = sheet;
             this.position = position;
-            SetFrame(type.animations.Keys.ElementAt(0), 0);
+            SetFrame(sheet.animations.Keys.ElementAt(0), 0);
             Stop();
             Global.gameProperties.spriteManager.AddSprite(this);
         }
@@ -127,7 +127,7 @@ namespace ValviVan
                     else
                     {
                         frame++;
-                        if (frame >= type.animations[animation].frames.Count)
+                        if (frame >= sheet.animations[animation].frames.Count)
                         {
                             if (!isLooping)
                             {
@@ -143,14 +143,14 @@ namespace ValviVan
                             // Frame lengths are stretched so the whole animation takes the given
                             // length: frames of 100, 100 and 200 ms played over 800 ms become 200,
                             // 200 and 400; the overshoot from the last frame is subtracted.
-                            thisFrame = new TimeSpan(0, 0, 0, 0, (int)(type.animations[animation].frames[frame].length.TotalMilliseconds * animationLength.Value.TotalMilliseconds / type.animations[animation].Length.TotalMilliseconds)) -
+                            thisFrame = new TimeSpan(0, 0, 0, 0, (int)(sheet.animations[animation].frames[frame].length.TotalMilliseconds * animationLength.Value.TotalMilliseconds / sheet.animations[animation].Length.TotalMilliseconds)) -
                                 (gameTime.ElapsedGameTime - thisFrame);
                         }
                         else
                         {
                             // The overshoot carries over: a 100 ms frame after 10 ms left and a 16
                             // ms update gets 94 ms.
-                            thisFrame = type.animations[animation].frames[frame].length - (gameTime.ElapsedGameTime - thisFrame);
+                            thisFrame = sheet.animations[animation].frames[frame].length - (gameTime.ElapsedGameTime - thisFrame);
                         }
                     }
             }
@@ -171,7 +171,7 @@ namespace ValviVan
             this.animationLength = null;
             this.frame = 0;
             this.isPlaying = true;
-            this.thisFrame = type.animations[animation].frames[frame].length;
+            this.thisFrame = sheet.animations[animation].frames[frame].length;
         }
         public void PlayAnimation(string animation, TimeSpan length)
         {
@@ -182,7 +182,7 @@ namespace ValviVan
             this.frame = 0;
             this.isPlaying = true;
             // The first frame is stretched like the rest.
-            this.thisFrame = new TimeSpan(0, 0, 0, 0, (int)(type.animations[animation].frames[frame].length.TotalMilliseconds * length.TotalMilliseconds / type.animations[animation].Length.TotalMilliseconds));
+            this.thisFrame = new TimeSpan(0, 0, 0, 0, (int)(sheet.animations[animation].frames[frame].length.TotalMilliseconds * length.TotalMilliseconds / sheet.animations[animation].Length.TotalMilliseconds));
         }
 
         #region SpriteBatch.Draw
@@ -190,17 +190,17 @@ namespace ValviVan
         public void Draw(SpriteBatch batch, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects)
         {
             // The current frame's file picks the texture and its id picks the column.
-            type.Draw(batch, position, type.animations[animation].frames[frame].file, type.animations[animation].frames[frame].id, color, rotation, origin, scale, effects);
+            sheet.Draw(batch, position, sheet.animations[animation].frames[frame].file, sheet.animations[animation].frames[frame].id, color, rotation, origin, scale, effects);
         }
 
         public void Draw(SpriteBatch batch, Vector2 position, Color color, float rotation, Vector2 origin, float scale)
         {
-            type.Draw(batch, position, type.animations[animation].frames[frame].file, type.animations[animation].frames[frame].id, color, rotation, origin, scale, SpriteEffects.None);
+            sheet.Draw(batch, position, sheet.animations[animation].frames[frame].file, sheet.animations[animation].frames[frame].id, color, rotation, origin, scale, SpriteEffects.None);
         }
 
         public void Draw(SpriteBatch batch, Color color, float rotation, Vector2 origin, float scale)
         {
-            type.Draw(batch, position, type.animations[animation].frames[frame].file, type.animations[animation].frames[frame].id, color, rotation, origin, scale, SpriteEffects.None);
+            sheet.Draw(batch, position, sheet.animations[animation].frames[frame].file, sheet.animations[animation].frames[frame].id, color, rotation, origin, scale, SpriteEffects.None);
         }
 
         public void Draw(SpriteBatch batch, Vector2 position, Color color)
@@ -329,15 +329,15 @@ namespace ValviVan
             int animationCount = input.ReadInt32();
             for (int i = 0; i < animationCount; i++)//for each animation
             {
-                Animation newA = new Animation(input.ReadString());//its name
+                Animation animation = new Animation(input.ReadString());//its name
 
                 int frameCount = input.ReadInt32();
                 for (int j = 0; j < frameCount; j++)//for each frame
                 {
-                    newA.AddFrame(new Frame(input.ReadInt32(), input.ReadInt32(), input.ReadInt32()));//its id, length, and file
+                    animation.AddFrame(new Frame(input.ReadInt32(), input.ReadInt32(), input.ReadInt32()));//its id, length, and file
                 }
 
-                toReturn.AddAnimation(newA);
+                toReturn.AddAnimation(animation);
             }
             // Textures are loaded in file order, so Frame.file indexes the list directly.
             toReturn.LoadContent();//load all images

@@ -27,15 +27,15 @@ namespace ValviVan
             // The name is a note letter, alone for a natural note or followed by '#', 'b' or '♭';
             // "A#" gives note 'A' and shift 1, "C" gives 'C' and 0. Empty names and names longer
             // than two characters throw ArgumentException. The letter keeps the case it was given.
-            char[] in1 = name.ToCharArray();
-            if (in1.Length > 2 || in1.Length == 0)
+            char[] chars = name.ToCharArray();
+            if (chars.Length > 2 || chars.Length == 0)
             {
                 throw new ArgumentException("Invalid note name: bad length");
             }
-            note = in1[0];
+            note = chars[0];
             shift = 0;
-            if (in1.Length == 2)
-                switch (in1[1])
+            if (chars.Length == 2)
+                switch (chars[1])
                 {
                     case '#':
                         shift = 1;

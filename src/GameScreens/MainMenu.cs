@@ -228,7 +228,7 @@ namespace ValviVan.GameScreens
             string warn = "";
             // Only one warning is shown. The order is privileges, then no gamer signed in, then no
             // gamer with Live access.
-            if (Global.UMADBRO)
+            if (Global.insufficientPrivileges)
             {
                 warn = "WARNING: INSUFFICIENT GAMER PRIVILEGES. CANNOT SAVE DATA OR SUBMIT SCORES.";
             }
